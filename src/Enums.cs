@@ -7,7 +7,9 @@ namespace MuchBetterEmotes
         Off,
         Active,
         Falling,
-        Decay
+        Decay,
+        // Falls with the game's weight, then decays after Constants.Rig.StopFade (EmoteRig.Mode).
+        DecayAfter
     }
 
     internal enum HintMode

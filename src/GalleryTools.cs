@@ -198,7 +198,7 @@ internal sealed class GalleryTools
             {
                 // Only Absent means Empty; any other failure shows as Damaged. No job starts, so
                 // the failed read uses up this frame's Render call.
-                SetCell(next, status == DrawingFiles.Status.Absent ? Cell.Empty : Cell.Damaged);
+                SetCell(next, status == DrawingFiles.Status.Empty ? Cell.Empty : Cell.Damaged);
                 return;
             }
 

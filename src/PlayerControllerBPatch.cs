@@ -26,7 +26,7 @@ internal static class PlayerControllerBPatch
             Renderer legs = null;
 
             // No extra legs alongside FirstPersonView.
-            if (!Chainloader.PluginInfos.ContainsKey("com.seeya.firstpersonview"))
+            if (!Chainloader.PluginInfos.ContainsKey(ModGUIDs.FirstPersonView))
             {
                 legs = Props.AddLegs(__instance);
             }

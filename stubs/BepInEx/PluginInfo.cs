@@ -1,0 +1,13 @@
+// Stand-in for BepInEx's PluginInfo: what the chainloader knows of a loaded plug-in.
+namespace BepInEx;
+
+public class PluginInfo
+{
+    public BepInPlugin Metadata { get; set; } = null!;
+    public BaseUnityPlugin Instance { get; set; } = null!;
+
+    /// <summary>Path of the plug-in's assembly.</summary>
+    public string Location { get; set; } = "";
+
+    public override string ToString() => $"{Metadata.Name} {Metadata.Version}";
+}
