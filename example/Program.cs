@@ -212,7 +212,7 @@ void Show()
     {
         Console.WriteLine($"player {p.playerClientId} {p.playerUsername}: {Rig(p)}, game emote {p.performingEmote} " +
             $"weight {p.emoteLayerWeight:0.00}, speed {p.movementSpeed:0.00} walked {Walked(p):0.00}/s" +
-            $"{(p.isPlayerDead ? ", dead" : "")}{(p.isTypingChat ? ", typing" : "")}");
+            $"{(p.isPlayerDead ? ", dead" : "")}{(p.isTypingChat ? ", typing" : "")}{Body(p)}");
     }
     Transform canvas = HUDManager.Instance.HUDContainer.transform.parent;
     foreach (Component c in canvas.GetComponentsInChildren<Component>(false))
@@ -227,6 +227,9 @@ void Show()
         if (!string.IsNullOrEmpty(text))
             Console.WriteLine($"hud {PathOf(c.transform, canvas)}{Faded(c.transform)}: {text.Replace("\n", " | ")}");
     }
+    // The gamepad's drawn cursor (an image, no text) and the mouse device that drives the pointer.
+    foreach (Transform t in canvas.GetComponentsInChildren<Transform>(false).Where(t => t.name == "PadCursor"))
+        Console.WriteLine($"hud {PathOf(t, canvas)}: shown at {t.localPosition.x:0},{t.localPosition.y:0}, mouse {Mouse.current?.name}");
     Console.WriteLine($"sent {Transport.Sent.Count} message(s)");
     foreach (string sent in Transport.Sent)
         Console.WriteLine("  " + sent);
@@ -238,6 +241,18 @@ float Walked(PlayerControllerB p)
     (Vector3 at, float time) = seen.TryGetValue(p.playerClientId, out var last) ? last : (now, Time.time);
     seen[p.playerClientId] = (now, Time.time);
     return Time.time > time ? Vector3.Distance(now, at) / (Time.time - time) : 0f;
+}
+
+// What else the player shows: footsteps heard, the held item, first-person legs, a freed arms target.
+static string Body(PlayerControllerB p)
+{
+    int steps = p.playerBodyAnimator.GetComponent<PlayerAnimationEvents>().footsteps;
+    GrabbableObject? held = p.currentlyHeldObjectServer;
+    GrabbableObject? bag = p.ItemSlots.FirstOrDefault(i => i is BeltBagItem && i.isPocketed);
+    string Seen(GrabbableObject item) => item.GetComponentInChildren<MeshRenderer>(true).enabled ? "shown" : "hidden";
+    bool legs = p.GetComponentsInChildren<SkinnedMeshRenderer>(true).Any(r => r.gameObject.name == "LEGS" && !r.forceRenderingOff);
+    return $", steps {steps}" + (held != null ? $", holds {held.name} {Seen(held)}" : "") + (bag != null ? $", belt bag {Seen(bag)}" : "")
+        + (legs ? ", legs shown" : "") + (p.localArmsRotationTarget.name != "localArmsRotationTarget" ? ", arms target free" : "");
 }
 
 // The plug-in's rig (internal to it) as the host sees it: its public fields, read by name.

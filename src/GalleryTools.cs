@@ -196,7 +196,7 @@ internal sealed class GalleryTools
             DrawingFiles.Status status = DrawingFiles.Read(next, _scratch, null);
             if (status != DrawingFiles.Status.Ok)
             {
-                // Only Absent means Empty; any other failure shows as Damaged. No job starts, so
+                // Only Empty (no file) shows Empty; any other failure shows as Damaged. No job starts, so
                 // the failed read uses up this frame's Render call.
                 SetCell(next, status == DrawingFiles.Status.Empty ? Cell.Empty : Cell.Damaged);
                 return;
