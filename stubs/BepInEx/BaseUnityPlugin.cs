@@ -19,7 +19,7 @@ public abstract class BaseUnityPlugin : MonoBehaviour
         // The chainloader registers the info before it adds the component; otherwise one is made here.
         if (!Chainloader.PluginInfos.TryGetValue(metadata.GUID, out PluginInfo? info))
         {
-            info = new PluginInfo { Metadata = metadata, Location = GetType().Assembly.Location };
+            info = new PluginInfo { Metadata = metadata };
         }
 
         info.Instance = this;

@@ -20,7 +20,7 @@ public static class Chainloader
         BepInPlugin metadata = pluginType.GetCustomAttribute<BepInPlugin>()
             ?? throw new ArgumentException($"{pluginType.FullName} has no BepInPlugin attribute");
 
-        var info = new PluginInfo { Metadata = metadata, Location = pluginType.Assembly.Location };
+        var info = new PluginInfo { Metadata = metadata };
         PluginInfos[metadata.GUID] = info;
 
         var manager = new GameObject("BepInEx_Manager");

@@ -21,9 +21,5 @@ public class ConfigDefinition : IEquatable<ConfigDefinition>
 
     public override int GetHashCode() => HashCode.Combine(Section, Key);
 
-    public static bool operator ==(ConfigDefinition? a, ConfigDefinition? b) => a?.Equals(b) ?? b is null;
-
-    public static bool operator !=(ConfigDefinition? a, ConfigDefinition? b) => !(a == b);
-
     public override string ToString() => Section + "." + Key;
 }

@@ -5,32 +5,21 @@ namespace BepInEx.Configuration;
 
 public class ConfigDescription
 {
-    public ConfigDescription(string description, AcceptableValueBase? acceptableValues = null, params object[] tags)
+    public ConfigDescription(string description, AcceptableValueBase? acceptableValues = null)
     {
         Description = description ?? "";
         AcceptableValues = acceptableValues;
-        Tags = tags;
     }
 
     public string Description { get; }
     public AcceptableValueBase? AcceptableValues { get; }
-    public object[] Tags { get; }
 
     public static ConfigDescription Empty { get; } = new("");
 }
 
 public abstract class AcceptableValueBase
 {
-    protected AcceptableValueBase(Type valueType)
-    {
-        ValueType = valueType;
-    }
-
-    public Type ValueType { get; }
-
     public abstract object Clamp(object value);
-
-    public abstract bool IsValid(object value);
 
     /// <summary>The comment line written above the setting in the .cfg file.</summary>
     public abstract string ToDescriptionString();
@@ -38,7 +27,7 @@ public abstract class AcceptableValueBase
 
 public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
 {
-    public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+    public AcceptableValueRange(T minValue, T maxValue)
     {
         if (maxValue.CompareTo(minValue) < 0)
         {
@@ -66,8 +55,6 @@ public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
 
         return value;
     }
-
-    public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
 
     public override string ToDescriptionString() =>
         $"# Acceptable value range: From {TomlTypeConverter.ConvertToString(MinValue, typeof(T))} to {TomlTypeConverter.ConvertToString(MaxValue, typeof(T))}";

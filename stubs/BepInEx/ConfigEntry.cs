@@ -44,11 +44,6 @@ public abstract class ConfigEntryBase
         return Description.AcceptableValues != null ? (T)Description.AcceptableValues.Clamp(value!) : value;
     }
 
-    protected void OnSettingChanged(object sender)
-    {
-        ConfigFile.OnSettingChanged(sender, this);
-    }
-
     /// <summary>The comment lines above the setting, as BepInEx writes them.</summary>
     public void WriteDescription(TextWriter writer)
     {
@@ -91,7 +86,7 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
             }
 
             _typedValue = value;
-            OnSettingChanged(this);
+            ConfigFile.OnSettingChanged();
             SettingChanged?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -14,11 +14,6 @@ public class ConfigFile : IEnumerable<KeyValuePair<ConfigDefinition, ConfigEntry
 
     private readonly BepInPlugin? _owner;
 
-    public ConfigFile(string configPath, bool saveOnInit)
-        : this(configPath, saveOnInit, null)
-    {
-    }
-
     public ConfigFile(string configPath, bool saveOnInit, BepInPlugin? ownerMetadata)
     {
         ConfigFilePath = Path.GetFullPath(configPath);
@@ -43,31 +38,17 @@ public class ConfigFile : IEnumerable<KeyValuePair<ConfigDefinition, ConfigEntry
     // Values read from the file that no Bind has claimed; written back by Save. Private, as in BepInEx.
     private Dictionary<ConfigDefinition, string> OrphanedEntries { get; } = new();
 
-    public event EventHandler<SettingChangedEventArgs>? SettingChanged;
-
     public int Count => Entries.Count;
-
-    public ICollection<ConfigDefinition> Keys => Entries.Keys;
-
-    public ConfigEntryBase this[ConfigDefinition key] => Entries[key];
-
-    public ConfigEntryBase this[string section, string key] => Entries[new ConfigDefinition(section, key)];
-
-    public bool ContainsKey(ConfigDefinition key) => Entries.ContainsKey(key);
 
     public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
     {
-        return Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-    }
-
-    public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription? configDescription = null)
-    {
-        return Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
+        return Bind(section, key, defaultValue, new ConfigDescription(description));
     }
 
     /// <summary>The setting, created on first bind; its value comes from the file when the file has it.</summary>
-    public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription? configDescription = null)
+    public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription? configDescription = null)
     {
+        var configDefinition = new ConfigDefinition(section, key);
         if (Entries.TryGetValue(configDefinition, out ConfigEntryBase? existing))
         {
             return (ConfigEntry<T>)existing;
@@ -89,7 +70,7 @@ public class ConfigFile : IEnumerable<KeyValuePair<ConfigDefinition, ConfigEntry
     }
 
     /// <summary>Reads the file: values of bound settings are set, the others kept as orphans.</summary>
-    public void Reload()
+    private void Reload()
     {
         OrphanedEntries.Clear();
         string section = "";
@@ -158,27 +139,15 @@ public class ConfigFile : IEnumerable<KeyValuePair<ConfigDefinition, ConfigEntry
         }
     }
 
-    internal void OnSettingChanged(object sender, ConfigEntryBase changedSetting)
+    internal void OnSettingChanged()
     {
         if (SaveOnConfigSet)
         {
             Save();
         }
-
-        SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changedSetting));
     }
 
     public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator() => Entries.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-}
-
-public sealed class SettingChangedEventArgs : EventArgs
-{
-    public SettingChangedEventArgs(ConfigEntryBase changedSetting)
-    {
-        ChangedSetting = changedSetting;
-    }
-
-    public ConfigEntryBase ChangedSetting { get; }
 }

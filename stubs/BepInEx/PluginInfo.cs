@@ -5,9 +5,4 @@ public class PluginInfo
 {
     public BepInPlugin Metadata { get; set; } = null!;
     public BaseUnityPlugin Instance { get; set; } = null!;
-
-    /// <summary>Path of the plug-in's assembly.</summary>
-    public string Location { get; set; } = "";
-
-    public override string ToString() => $"{Metadata.Name} {Metadata.Version}";
 }

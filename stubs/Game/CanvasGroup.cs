@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.CanvasGroup (Unity's UI module can't be had here): the alpha that the
+// Stand-in for UnityEngine.CanvasGroup: the alpha that the
 // game's HUD elements fade.
 
 namespace UnityEngine;

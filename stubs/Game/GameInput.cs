@@ -1,4 +1,4 @@
-// Stand-in for the game's own input actions (its InputActionAsset, which can't be had here): the
+// Stand-in for the game's own input actions (its InputActionAsset): the
 // few actions whose handlers the plug-in patches, with one default binding each, put in
 // InputSystem.actions as the game's project-wide actions. The lobby calls Create.
 

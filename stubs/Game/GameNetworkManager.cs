@@ -1,4 +1,4 @@
-// Stand-in for the game's GameNetworkManager (Lethal Company can't be had here): the local player
+// Stand-in for the game's GameNetworkManager: the local player
 // and leaving a game.
 
 using System.Runtime.CompilerServices;

@@ -1,4 +1,4 @@
-// Stand-in for the game's items (Lethal Company can't be had here): GrabbableObject, the belt bag
+// Stand-in for the game's items: GrabbableObject, the belt bag
 // and Item, the item's properties. Only what the plug-in reads: who holds it, whether it is
 // pocketed, its meshes, and its control tips.
 

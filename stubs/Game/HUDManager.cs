@@ -1,4 +1,4 @@
-// Stand-in for the game's HUDManager and HUDElement (Lethal Company can't be had here): the HUD's
+// Stand-in for the game's HUDManager and HUDElement: the HUD's
 // fading parts, the chat text, the control tips and the chat, menu and scan handlers. The lobby
 // builds its objects on a 1920x1080 overlay canvas.
 
@@ -36,8 +36,6 @@ public class HUDManager : MonoBehaviour
 
     /// <summary>Set by a scan (right click) and running down; the game shows the scan while above 0.</summary>
     public float playerPingingScan;
-
-    private Texture2D _cursor;
 
     private HUDElement[] Elements => new[] { Inventory, PlayerInfo, Chat, Tooltips };
 
@@ -112,7 +110,6 @@ public class HUDManager : MonoBehaviour
     public void SetMouseCursorSprite(Texture2D sprite, Vector2 hotspot = default)
     {
         // The game swaps the cursor's picture; nothing is drawn here.
-        _cursor = sprite;
     }
 
     private static GameNetcodeStuff.PlayerControllerB Local =>

@@ -49,7 +49,6 @@ public static class Lobby
         NetworkManager.Singleton = network;
         network.IsServer = host;
         network.IsHost = host;
-        network.IsClient = true;
         network.IsConnectedClient = true;
         network.LocalClientId = local;
         network.ConnectedClientsIds = Enumerable.Range(0, PlayerCount).Select(i => (ulong)i).ToList();

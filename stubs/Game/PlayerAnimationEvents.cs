@@ -1,4 +1,4 @@
-// Stand-in for the game's PlayerAnimationEvents (Lethal Company can't be had here): the events of a
+// Stand-in for the game's PlayerAnimationEvents: the events of a
 // player's body animator. The game plays a footstep sound; the stand-in counts them.
 
 using System.Runtime.CompilerServices;

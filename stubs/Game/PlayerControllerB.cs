@@ -1,4 +1,4 @@
-// Stand-in for the game's PlayerControllerB (Lethal Company can't be had here).
+// Stand-in for the game's PlayerControllerB.
 // Plain rules, the game's own where the plug-in relies on them: PerformEmote starts an emote when
 // CheckConditionsForEmote allows it; the owner's Update stops an emote the conditions no longer
 // allow, walks at movementSpeed from moveInputVector and turns with the look input; every player's

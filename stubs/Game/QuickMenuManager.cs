@@ -1,4 +1,4 @@
-// Stand-in for the game's QuickMenuManager (Lethal Company can't be had here): the pause menu's
+// Stand-in for the game's QuickMenuManager: the pause menu's
 // open flag, which also blocks the game's other input.
 
 using System.Runtime.CompilerServices;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animation Rigging Rig (the package can't be had here): a set of constraints
+// Stand-in for Unity's Animation Rigging Rig: a set of constraints
 // whose weight the game and the plug-in turn up and down.
 
 namespace UnityEngine.Animations.Rigging;

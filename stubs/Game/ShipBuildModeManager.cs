@@ -1,4 +1,4 @@
-// Stand-in for the game's ShipBuildModeManager (Lethal Company can't be had here): moving ship
+// Stand-in for the game's ShipBuildModeManager: moving ship
 // furniture, entered with its key.
 
 using System.Runtime.CompilerServices;

@@ -1,4 +1,4 @@
-// Stand-in for the game's StartOfRound (Lethal Company can't be had here): the round's players and
+// Stand-in for the game's StartOfRound: the round's players and
 // the join and leave events that the plug-in patches. The lobby (Lobby.Create) fills it in.
 
 using System.Runtime.CompilerServices;

@@ -3,7 +3,6 @@
 extern alias Lib;
 
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -21,24 +20,16 @@ public class Harmony
 
     public Harmony(string id)
     {
-        Id = id;
         _lib = new LibHarmony(id);
     }
-
-    public string Id { get; }
 
     // NoInlining, so the calling assembly is the plug-in's and not whatever this got inlined into.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void PatchAll()
     {
-        PatchAll(Assembly.GetCallingAssembly());
-    }
-
-    public void PatchAll(Assembly assembly)
-    {
-        foreach (Type type in assembly.GetTypes())
+        foreach (Type type in Assembly.GetCallingAssembly().GetTypes())
         {
-            PatchAll(type);
+            Patch(type);
         }
     }
 
@@ -46,7 +37,7 @@ public class Harmony
     /// Patches one [HarmonyPatch] class. Unlike Lib.Harmony (which keeps only the last method-level
     /// [HarmonyPatch]), every method-level attribute is a target of its own, as in HarmonyX.
     /// </summary>
-    public void PatchAll(Type type)
+    private void Patch(Type type)
     {
         var classAttributes = type.GetCustomAttributes<HarmonyPatch>(false).ToList();
         if (classAttributes.Count == 0)
@@ -94,17 +85,6 @@ public class Harmony
                     finalizer: kind == PatchKind.Finalizer ? patch : null);
             }
         }
-    }
-
-    /// <summary>Removes every patch this id applied (tests load the plug-in more than once).</summary>
-    public void UnpatchSelf()
-    {
-        _lib.UnpatchAll(Id);
-    }
-
-    public static void UnpatchID(string harmonyID)
-    {
-        new LibHarmony(harmonyID).UnpatchAll(harmonyID);
     }
 
     private enum PatchKind

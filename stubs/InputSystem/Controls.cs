@@ -1,5 +1,5 @@
 // Stand-in for Unity Input System's control types (AxisControl, ButtonControl, KeyControl,
-// AnyKeyControl, Vector2Control, DeltaControl, StickControl, DpadControl); Unity can't be had here.
+// AnyKeyControl, Vector2Control, DeltaControl, StickControl, DpadControl).
 using System;
 
 namespace UnityEngine.InputSystem.Controls;
@@ -15,34 +15,24 @@ public class ButtonControl : AxisControl
     internal const float PressPoint = 0.5f;
 
     private int m_PressedUpdate = -1;
-    private int m_ReleasedUpdate = -1;
 
     public bool isPressed => Current >= PressPoint;
 
     /// <summary>True from the update that saw the press until the next update.</summary>
     public bool wasPressedThisFrame => m_PressedUpdate == InputSystem.s_UpdateCount;
 
-    public bool wasReleasedThisFrame => m_ReleasedUpdate == InputSystem.s_UpdateCount;
-
     internal override void Commit()
     {
         base.Commit();
-        bool now = m_Committed >= PressPoint;
-        bool before = m_Previous >= PressPoint;
-        if (now && !before)
+        if (m_Committed >= PressPoint && m_Previous < PressPoint)
         {
             m_PressedUpdate = InputSystem.s_UpdateCount;
-        }
-        else if (!now && before)
-        {
-            m_ReleasedUpdate = InputSystem.s_UpdateCount;
         }
     }
 }
 
 public class KeyControl : ButtonControl
 {
-    public Key keyCode { get; internal set; }
 }
 
 /// <summary>Pressed while any key of its keyboard is pressed.</summary>

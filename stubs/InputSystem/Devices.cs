@@ -1,5 +1,5 @@
 // Stand-in for Unity Input System's devices: InputDevice, Pointer, Mouse, Keyboard, Gamepad and the
-// Key enum (Unity can't be had here). Control names and paths are Unity's ("<Keyboard>/leftCtrl",
+// Key enum. Control names and paths are Unity's ("<Keyboard>/leftCtrl",
 // "<Keyboard>/3", "<Mouse>/leftButton", "<Gamepad>/dpad/left").
 using System;
 using System.Collections.Generic;
@@ -170,7 +170,7 @@ public class Keyboard : InputDevice
                 continue;
             }
             string control = ControlName(key);
-            KeyControl k = Add(new KeyControl { keyCode = key }, control, DisplayName(control));
+            KeyControl k = Add(new KeyControl(), control, DisplayName(control));
             m_Keys[(int)key] = k;
             m_AllKeys.Add(k);
         }
@@ -217,7 +217,7 @@ public class Keyboard : InputDevice
         }
     }
 
-    // Unity's control names: "3" for Digit3, "OEM1" as is, else the enum name in camel case.
+    // Unity's control names: "3" for Digit3, else the enum name in camel case.
     private static string ControlName(Key key)
     {
         string s = key.ToString();
@@ -225,7 +225,7 @@ public class Keyboard : InputDevice
         {
             return s.Substring(5);
         }
-        return s.StartsWith("OEM") ? s : char.ToLowerInvariant(s[0]) + s.Substring(1);
+        return char.ToLowerInvariant(s[0]) + s.Substring(1);
     }
 
     private static readonly Dictionary<string, string> s_Symbols = new()
@@ -235,7 +235,7 @@ public class Keyboard : InputDevice
         ["minus"] = "-", ["equals"] = "=",
     };
 
-    // What a US layout shows: "V", "3", "/", "Left Ctrl", "Page Up", "Numpad 1", "F1".
+    // What a US layout shows: "V", "3", "/", "Left Ctrl", "Page Up", "F1".
     private static string DisplayName(string control)
     {
         if (s_Symbols.TryGetValue(control, out string symbol))
@@ -246,8 +246,7 @@ public class Keyboard : InputDevice
         for (int i = 0; i < control.Length; i++)
         {
             char c = control[i];
-            bool wordStart = i > 0 && (char.IsUpper(c) && !char.IsUpper(control[i - 1])
-                || char.IsDigit(c) && char.IsLetter(control[i - 1]) && control[i - 1] != 'f' && control[i - 1] != 'M');
+            bool wordStart = i > 0 && char.IsUpper(c) && !char.IsUpper(control[i - 1]);
             if (wordStart)
             {
                 sb.Append(' ');
@@ -273,9 +272,6 @@ public class Gamepad : InputDevice
         rightShoulder = Add(new ButtonControl(), "rightShoulder", "RB");
         leftTrigger = Add(new ButtonControl(), "leftTrigger", "LT");
         rightTrigger = Add(new ButtonControl(), "rightTrigger", "RT");
-        // Bindable by path, no properties (src doesn't read them).
-        Add(new ButtonControl(), "start", "Start");
-        Add(new ButtonControl(), "select", "Select");
     }
 
     public static Gamepad current { get; private set; }
@@ -303,7 +299,7 @@ public class Gamepad : InputDevice
     }
 }
 
-// Unity's Key enum (without its aliases such as LeftWindows).
+// Unity's Key enum, common keys only (the example parses them by name).
 public enum Key
 {
     None,
@@ -363,9 +359,6 @@ public enum Key
     RightAlt,
     LeftCtrl,
     RightCtrl,
-    LeftMeta,
-    RightMeta,
-    ContextMenu,
     Escape,
     LeftArrow,
     RightArrow,
@@ -378,28 +371,6 @@ public enum Key
     End,
     Insert,
     Delete,
-    CapsLock,
-    NumLock,
-    PrintScreen,
-    ScrollLock,
-    Pause,
-    NumpadEnter,
-    NumpadDivide,
-    NumpadMultiply,
-    NumpadPlus,
-    NumpadMinus,
-    NumpadPeriod,
-    NumpadEquals,
-    Numpad0,
-    Numpad1,
-    Numpad2,
-    Numpad3,
-    Numpad4,
-    Numpad5,
-    Numpad6,
-    Numpad7,
-    Numpad8,
-    Numpad9,
     F1,
     F2,
     F3,
@@ -412,9 +383,4 @@ public enum Key
     F10,
     F11,
     F12,
-    OEM1,
-    OEM2,
-    OEM3,
-    OEM4,
-    OEM5,
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity Input System's InputControl and InputControl<TValue> (Unity can't be had here).
+// Stand-in for Unity Input System's InputControl and InputControl<TValue>.
 // A control keeps its live value (written at once by InputState.Change or the host) and the value
 // it had at the last two InputSystem.Update calls, which is what "this frame" compares.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for Unity Input System's InputControlExtensions (Unity can't be had here): CopyState.
+// Stand-in for Unity Input System's InputControlExtensions: CopyState.
 using System;
 using UnityEngine.InputSystem.LowLevel;
 

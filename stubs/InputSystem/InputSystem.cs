@@ -1,4 +1,4 @@
-// Stand-in for Unity Input System's InputSystem class (Unity can't be had here).
+// Stand-in for Unity Input System's InputSystem class.
 //
 // HOST-SIDE API (example, tests, the engine's frame loop):
 //   Devices: a Keyboard, a Mouse and a Gamepad exist from the start (in that order), each current.
@@ -16,12 +16,11 @@
 //     "/DeviceName/control", or "*/control"; control names are Unity's: "3", "v", "leftCtrl",
 //     "enter", "space", "shift"/"ctrl"/"alt" (either side), "leftButton", "rightButton",
 //     "position", "delta", "scroll", "scroll/y", "leftStick", "rightStick", "buttonSouth"…,
-//     "leftStick/right" (a button made from the stick), "leftShoulder", "leftTrigger", "dpad/left",
-//     "start", "select".
+//     "leftStick/right" (a button made from the stick), "leftShoulder", "leftTrigger", "dpad/left".
 //     InputSystem.FindControl(path) gives the control itself (null if none); control.path is
 //     Unity's "/Keyboard/v" form.
 //   InputSystem.Update(): once a frame, called by UnityEngine.Frames.Run. Every change since the
-//     last update becomes this frame's wasPressedThisFrame/wasReleasedThisFrame (a press and a
+//     last update becomes this frame's wasPressedThisFrame (a press and a
 //     release between two updates cancel out), the device written to becomes current, enabled
 //     actions run (see Actions.cs), then onAfterUpdate. Writes made during the update (e.g. by
 //     onAfterUpdate) read back at once and count as presses at the next update.

@@ -1,5 +1,5 @@
 // Stand-in for Unity Input System's low-level state API (InputState, MouseState, MouseButton,
-// IInputStateTypeInfo); Unity can't be had here. Writes go straight to the controls' live values;
+// IInputStateTypeInfo). Writes go straight to the controls' live values;
 // InputSystem.Update turns them into presses, releases and action callbacks.
 using System;
 
@@ -14,9 +14,6 @@ public enum MouseButton
 {
     Left,
     Right,
-    Middle,
-    Forward,
-    Back,
 }
 
 public struct MouseState : IInputStateTypeInfo
@@ -25,8 +22,6 @@ public struct MouseState : IInputStateTypeInfo
     public Vector2 delta;
     public Vector2 scroll;
     public ushort buttons;
-    public ushort displayIndex;
-    public ushort clickCount;
 
     public MouseState WithButton(MouseButton button, bool state = true)
     {

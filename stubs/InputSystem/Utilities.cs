@@ -1,4 +1,4 @@
-// Stand-in for Unity Input System's ReadOnlyArray<T> (Unity can't be had here): a read-only view of a list.
+// Stand-in for Unity Input System's ReadOnlyArray<T>: a read-only view of a list.
 using System.Collections;
 using System.Collections.Generic;
 

@@ -49,11 +49,6 @@ public sealed class LNetworkMessage<TData> : ITransportMessage
         Transport.Send(Identifier, new[] { NetworkManager.ServerClientId }, Transport.Serialize(data));
     }
 
-    public void SendClient(TData data, ulong clientId)
-    {
-        SendClients(data, new[] { clientId });
-    }
-
     /// <summary>To every connected client.</summary>
     public void SendClients(TData data)
     {

@@ -8,7 +8,6 @@ namespace LCVR;
 public enum Flags
 {
     VR = 1,
-    InteractableDebug = 2,
 }
 
 [BepInPlugin("io.daxcess.lcvr", "LCVR", "1.4.0")]

@@ -14,7 +14,6 @@ public class NetworkManager : MonoBehaviour
 
     public bool IsServer { get; set; }
     public bool IsHost { get; set; }
-    public bool IsClient { get; set; }
     public bool IsConnectedClient { get; set; }
     public ulong LocalClientId { get; set; }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas and UnityEngine.RenderMode (Unity's UI module can't be had here).
+// Stand-in for UnityEngine.Canvas and UnityEngine.RenderMode.
 // Nothing is drawn: a canvas only tells RectTransformUtility where the screen is. The root canvas
 // covers the whole screen (Screen.width x Screen.height), scaled by scaleFactor.
 
@@ -7,8 +7,6 @@ namespace UnityEngine;
 public enum RenderMode
 {
     ScreenSpaceOverlay,
-    ScreenSpaceCamera,
-    WorldSpace
 }
 
 public sealed class Canvas : Behaviour

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.EventSystems (EventSystem, BaseEventData, PointerEventData and the handler
-// interfaces; Unity can't be had here). There is no input module and no raycasting: pointer
+// interfaces). There is no input module and no raycasting: pointer
 // events reach objects only through the host's HostUI (HostUI.cs). The selection works as in Unity:
 // SetSelectedGameObject sends OnDeselect to the old object and OnSelect to the new one.
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's Graphic, Image, RawImage and Text (Unity's UI can't be had here).
+// Stand-in for UnityEngine.UI's Graphic, Image, RawImage and Text.
 // They only hold what is set on them; nothing is drawn. Properties, as in Unity, so the stand-in
 // AssetBundle sets them by name from a prefab.
 

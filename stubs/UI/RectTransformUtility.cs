@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RectTransformUtility (Unity's UI module can't be had here). Plain 2D math:
+// Stand-in for UnityEngine.RectTransformUtility. Plain 2D math:
 // a point goes up through each transform's localPosition and localScale (rotation is ignored) to the
 // root canvas, whose rect covers the screen (Screen.width x Screen.height pixels, origin bottom
 // left) scaled by its scaleFactor. The camera is ignored: every canvas maps as an overlay one.

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's Selectable and Button (Unity's UI can't be had here). As in Unity:
+// Stand-in for UnityEngine.UI's Selectable and Button. As in Unity:
 // a press selects an interactable selectable in the EventSystem, turning one off while it is
 // selected clears the selection, and a button's click invokes onClick when it is active and
 // interactable.

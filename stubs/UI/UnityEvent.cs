@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events (UnityEvent, UnityEvent<T0>, UnityAction; Unity can't be had here).
+// Stand-in for UnityEngine.Events (UnityEvent, UnityEvent<T0>, UnityAction).
 // Only runtime listeners exist; there are no persistent (inspector) calls.
 
 using System.Collections.Generic;
@@ -9,28 +9,13 @@ public delegate void UnityAction();
 
 public delegate void UnityAction<T0>(T0 arg0);
 
-public abstract class UnityEventBase
-{
-    public abstract void RemoveAllListeners();
-}
-
-public class UnityEvent : UnityEventBase
+public class UnityEvent
 {
     private readonly List<UnityAction> _calls = new();
 
     public void AddListener(UnityAction call)
     {
         _calls.Add(call);
-    }
-
-    public void RemoveListener(UnityAction call)
-    {
-        _calls.Remove(call);
-    }
-
-    public override void RemoveAllListeners()
-    {
-        _calls.Clear();
     }
 
     public void Invoke()
@@ -41,23 +26,13 @@ public class UnityEvent : UnityEventBase
     }
 }
 
-public class UnityEvent<T0> : UnityEventBase
+public class UnityEvent<T0>
 {
     private readonly List<UnityAction<T0>> _calls = new();
 
     public void AddListener(UnityAction<T0> call)
     {
         _calls.Add(call);
-    }
-
-    public void RemoveListener(UnityAction<T0> call)
-    {
-        _calls.Remove(call);
-    }
-
-    public override void RemoveAllListeners()
-    {
-        _calls.Clear();
     }
 
     public void Invoke(T0 arg0)

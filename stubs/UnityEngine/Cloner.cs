@@ -17,7 +17,7 @@ internal static class Cloner
         typeof(Transform), typeof(RectTransform),
     };
 
-    public static Object Clone(Object original, Transform? parent, bool hasParent, bool worldPositionStays)
+    public static Object Clone(Object original, Transform? parent)
     {
         if (original is null || original._destroyed)
         {
@@ -48,15 +48,10 @@ internal static class Cloner
         root.name = source.name + "(Clone)";
 
         Transform t = root.transform;
-        if (hasParent && parent is not null)
+        if (parent is not null)
         {
             t._parent = parent;
             parent._children.Add(t);
-            if (worldPositionStays)
-            {
-                t.position = source.transform.position;
-                t.rotation = source.transform.rotation;
-            }
         }
         else
         {
@@ -91,7 +86,6 @@ internal static class Cloner
             GameObject.s_buildingPrefab = building;
         }
         copy.layer = source.layer;
-        copy.tag = source.tag;
         if (!source.activeSelf)
         {
             copy.SetActive(false);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Color and Color32 (Unity can't be had here).
+// Stand-in for UnityEngine's Color and Color32.
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -25,20 +25,6 @@ public struct Color : IEquatable<Color>
     }
 
     public static Color white => new(1f, 1f, 1f, 1f);
-    public static Color black => new(0f, 0f, 0f, 1f);
-    public static Color clear => new(0f, 0f, 0f, 0f);
-    public static Color red => new(1f, 0f, 0f, 1f);
-    public static Color green => new(0f, 1f, 0f, 1f);
-    public static Color blue => new(0f, 0f, 1f, 1f);
-    public static Color yellow => new(1f, 0.921568632f, 0.0156862754f, 1f);
-    public static Color gray => new(0.5f, 0.5f, 0.5f, 1f);
-    public static Color grey => gray;
-
-    public static Color Lerp(Color a, Color b, float t)
-    {
-        t = Mathf.Clamp01(t);
-        return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-    }
 
     public static Color operator *(Color a, Color b) => new(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
     public static Color operator *(Color a, float d) => new(a.r * d, a.g * d, a.b * d, a.a * d);
@@ -75,12 +61,6 @@ public struct Color32 : IEquatable<Color32>
     public static implicit operator Color32(Color c) => new(
         (byte)Math.Round(Math.Clamp(c.r, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.g, 0f, 1f) * 255f),
         (byte)Math.Round(Math.Clamp(c.b, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.a, 0f, 1f) * 255f));
-
-    public static Color32 Lerp(Color32 a, Color32 b, float t)
-    {
-        t = Mathf.Clamp01(t);
-        return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-    }
 
     public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
     public override bool Equals(object? other) => other is Color32 c && Equals(c);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Component, Behaviour and MonoBehaviour (Unity can't be had here).
+// Stand-in for UnityEngine's Component, Behaviour and MonoBehaviour.
 // MonoBehaviour messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy) are
 // found by reflection, private ones included, and called by GameObject and Frames in Unity's order.
 using System;
@@ -15,14 +15,6 @@ public class Component : Object
 
     public Transform transform => _gameObject.transform;
 
-    public string tag
-    {
-        get => _gameObject.tag;
-        set => _gameObject.tag = value;
-    }
-
-    public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
-
     internal override string GetName() => _gameObject is null ? "" : _gameObject.name;
 
     internal override void SetName(string value)
@@ -37,25 +29,15 @@ public class Component : Object
 
     public Component? GetComponent(Type type) => _gameObject.GetComponent(type);
 
-    public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
-
     public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 
-    public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
-
     public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
-
-    public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
 
     public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 
     public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>(false);
 
     public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
-
-    public T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>(false);
-
-    public T[] GetComponentsInParent<T>(bool includeInactive) => _gameObject.GetComponentsInParent<T>(includeInactive);
 }
 
 public class Behaviour : Component
@@ -78,8 +60,6 @@ public class Behaviour : Component
             }
         }
     }
-
-    public bool isActiveAndEnabled => _enabled && _gameObject is not null && _gameObject.activeInHierarchy;
 }
 
 public class MonoBehaviour : Behaviour
@@ -175,28 +155,4 @@ public class MonoBehaviour : Behaviour
             return found;
         }
     }
-}
-
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-public sealed class RequireComponent : Attribute
-{
-    public Type? m_Type0;
-    public Type? m_Type1;
-    public Type? m_Type2;
-
-    public RequireComponent(Type requiredComponent)
-    {
-        m_Type0 = requiredComponent;
-    }
-
-    public RequireComponent(Type requiredComponent, Type requiredComponent2)
-    {
-        m_Type0 = requiredComponent;
-        m_Type1 = requiredComponent2;
-    }
-}
-
-[AttributeUsage(AttributeTargets.Field)]
-public sealed class SerializeField : Attribute
-{
 }

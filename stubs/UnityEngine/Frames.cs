@@ -1,10 +1,8 @@
 // Host side of the UnityEngine stand-in (no Unity counterpart): the frame loop that Unity's player
 // runs. One frame: Time advances, InputSystem.Update(), Start for behaviours not started yet,
-// Update, playing PlayableGraphs advance, LateUpdate, Application.onBeforeRender, then the
-// objects destroyed during the frame go.
+// Update, LateUpdate, Application.onBeforeRender, then the objects destroyed during the frame go.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine;
 
@@ -12,7 +10,8 @@ public static class Frames
 {
     public const float FrameTime = 1f / 60f;
 
-    private static readonly List<(Object Target, float Due)> s_pending = new();
+    // Destroyed at the end of the frame.
+    private static readonly List<Object> s_pending = new();
 
     // Exceptions thrown by messages and onBeforeRender: Unity logs them and goes on; so does
     // this loop, and a test can check this list.
@@ -43,7 +42,6 @@ public static class Frames
         Cursor.lockState = CursorLockMode.None;
         Cursor.visible = true;
         AudioSource.Played.Clear();
-        Playables.PlayableGraph.s_graphs.Clear();
     }
 
     private static void Step()
@@ -65,7 +63,6 @@ public static class Frames
                 b.Send("Update");
             }
         }
-        Playables.PlayableGraph.AdvancePlaying();
         foreach (MonoBehaviour b in Behaviours())
         {
             if (b._started && b.IsOn)
@@ -101,16 +98,13 @@ public static class Frames
         return list;
     }
 
-    internal static void QueueDestroy(Object target, float delay)
-    {
-        s_pending.Add((target, Time.time + Math.Max(0f, delay)));
-    }
+    internal static void QueueDestroy(Object target) => s_pending.Add(target);
 
     private static void DestroyDue()
     {
-        var due = s_pending.Where(p => p.Due <= Time.time).ToList();
-        s_pending.RemoveAll(p => p.Due <= Time.time);
-        foreach ((Object target, _) in due)
+        Object[] due = s_pending.ToArray();
+        s_pending.Clear();
+        foreach (Object target in due)
         {
             Object.DestroyNow(target);
         }
@@ -128,32 +122,26 @@ public static class Time
     // Settable so the host (Frames, tests) can drive the clock.
     public static float deltaTime { get; set; }
 
-    public static float unscaledDeltaTime { get; set; }
-
     public static float time { get; set; }
 
     public static float unscaledTime { get; set; }
 
     public static float realtimeSinceStartup { get; set; }
 
-    public static float timeScale { get; set; } = 1f;
-
     public static int frameCount { get; set; }
 
     internal static void Advance()
     {
-        unscaledDeltaTime = Frames.FrameTime;
-        deltaTime = Frames.FrameTime * timeScale;
+        deltaTime = Frames.FrameTime;
         time += deltaTime;
-        unscaledTime += unscaledDeltaTime;
-        realtimeSinceStartup += unscaledDeltaTime;
+        unscaledTime += deltaTime;
+        realtimeSinceStartup += deltaTime;
         frameCount++;
     }
 
     internal static void ResetClock()
     {
-        deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = 0f;
-        timeScale = 1f;
+        deltaTime = time = unscaledTime = realtimeSinceStartup = 0f;
         frameCount = 0;
     }
 }
@@ -163,8 +151,6 @@ public static class Application
     // The host sets it (the example to its --dir, tests to a temporary folder).
     public static string persistentDataPath { get; set; } =
         System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-persistent");
-
-    public static bool isPlaying => true;
 
     public static event Events.UnityAction? onBeforeRender;
 
@@ -192,20 +178,10 @@ public static class Cursor
     public static bool visible { get; set; } = true;
 }
 
-// Writes lines as BepInEx shows Unity's log: "[Info   : Unity Log] text".
+// Writes lines as BepInEx shows Unity's log: "[Error  : Unity Log] text".
 public static class Debug
 {
-    public static void Log(object message) => Write("Info   ", message);
-
-    public static void Log(object message, Object context) => Write("Info   ", message);
-
-    public static void LogWarning(object message) => Write("Warning", message);
-
-    public static void LogWarning(object message, Object context) => Write("Warning", message);
-
     public static void LogError(object message) => Write("Error  ", message);
-
-    public static void LogError(object message, Object context) => Write("Error  ", message);
 
     public static void LogException(Exception exception) => Write("Error  ", exception);
 

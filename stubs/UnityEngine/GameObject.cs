@@ -1,9 +1,8 @@
-// Stand-in for UnityEngine.GameObject (Unity can't be had here): components, activation and the
+// Stand-in for UnityEngine.GameObject: components, activation and the
 // live scene that the frame loop (Frames) walks. Prefabs loaded from a bundle are kept outside it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine;
 
@@ -53,10 +52,6 @@ public sealed class GameObject : Object
 
     public int layer { get; set; }
 
-    public string tag { get; set; } = "Untagged";
-
-    public bool CompareTag(string tag) => this.tag == tag;
-
     public bool activeSelf => _activeSelf;
 
     public bool activeInHierarchy
@@ -94,17 +89,6 @@ public sealed class GameObject : Object
         {
             Debug.LogError($"Can't add component '{componentType.Name}' to {name}.");
             return null!;
-        }
-        // [RequireComponent] is honoured the way Unity does: the required ones come first.
-        foreach (RequireComponent require in componentType.GetCustomAttributes<RequireComponent>(true))
-        {
-            foreach (Type? needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
-            {
-                if (needed is not null && GetComponent(needed) is null)
-                {
-                    AddComponent(needed);
-                }
-            }
         }
         var component = (Component)Activator.CreateInstance(componentType, nonPublic: true)!;
         Attach(component);
@@ -159,23 +143,13 @@ public sealed class GameObject : Object
         return null;
     }
 
-    public bool TryGetComponent<T>(out T component)
-    {
-        component = GetComponent<T>();
-        return component is not null;
-    }
-
     public T[] GetComponents<T>() => _components.Where(c => !c._destroyed).OfType<T>().ToArray();
-
-    public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
     public T GetComponentInChildren<T>(bool includeInactive)
     {
         T[] all = GetComponentsInChildren<T>(includeInactive);
         return all.Length > 0 ? all[0] : default!;
     }
-
-    public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
     public T[] GetComponentsInChildren<T>(bool includeInactive)
     {
@@ -201,23 +175,18 @@ public sealed class GameObject : Object
 
     public T GetComponentInParent<T>(bool includeInactive)
     {
-        T[] all = GetComponentsInParent<T>(includeInactive);
-        return all.Length > 0 ? all[0] : default!;
-    }
-
-    public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-    public T[] GetComponentsInParent<T>(bool includeInactive)
-    {
-        var found = new List<T>();
         for (Transform? t = transform; t is not null; t = t._parent)
         {
             if (includeInactive || t.gameObject.activeInHierarchy)
             {
-                found.AddRange(t.gameObject.GetComponents<T>());
+                T[] here = t.gameObject.GetComponents<T>();
+                if (here.Length > 0)
+                {
+                    return here[0];
+                }
             }
         }
-        return found.ToArray();
+        return default!;
     }
 
     // Brings every behaviour of this subtree in line with its activation: Awake on first

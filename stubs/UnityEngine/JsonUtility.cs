@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.JsonUtility (Unity can't be had here): public fields only, as Unity's
+// Stand-in for UnityEngine.JsonUtility: public fields only, as Unity's
 // serializer writes them, through System.Text.Json.
 using System;
 using System.Reflection;
@@ -9,10 +9,9 @@ namespace UnityEngine;
 
 public static class JsonUtility
 {
-    private static readonly JsonSerializerOptions s_compact = Make(false);
-    private static readonly JsonSerializerOptions s_pretty = Make(true);
+    private static readonly JsonSerializerOptions s_options = Make();
 
-    private static JsonSerializerOptions Make(bool indented)
+    private static JsonSerializerOptions Make()
     {
         var resolver = new DefaultJsonTypeInfoResolver();
         // Unity's serializer ignores properties; only fields are written and read.
@@ -51,7 +50,6 @@ public static class JsonUtility
         return new JsonSerializerOptions
         {
             IncludeFields = true,
-            WriteIndented = indented,
             TypeInfoResolver = resolver,
         };
     }
@@ -73,23 +71,18 @@ public static class JsonUtility
         return null;
     }
 
-    public static string ToJson(object obj) => ToJson(obj, false);
-
-    public static string ToJson(object obj, bool prettyPrint)
-        => obj is null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? s_pretty : s_compact);
-
-    public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T))!;
+    public static string ToJson(object obj) => obj is null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), s_options);
 
     // An empty text gives null, as in Unity; a malformed one throws ArgumentException.
-    public static object? FromJson(string json, Type type)
+    public static T FromJson<T>(string json)
     {
         if (string.IsNullOrWhiteSpace(json))
         {
-            return null;
+            return default!;
         }
         try
         {
-            return JsonSerializer.Deserialize(json, type, s_compact);
+            return JsonSerializer.Deserialize<T>(json, s_options)!;
         }
         catch (JsonException ex)
         {

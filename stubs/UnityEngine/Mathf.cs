@@ -1,16 +1,12 @@
-// Stand-in for UnityEngine.Mathf (Unity can't be had here).
+// Stand-in for UnityEngine.Mathf.
 using System;
 
 namespace UnityEngine;
 
 public static class Mathf
 {
-    public const float PI = MathF.PI;
-    public const float Infinity = float.PositiveInfinity;
-    public const float NegativeInfinity = float.NegativeInfinity;
     public const float Deg2Rad = MathF.PI / 180f;
     public const float Rad2Deg = 180f / MathF.PI;
-    public static readonly float Epsilon = float.Epsilon;
 
     public static float Abs(float f) => Math.Abs(f);
 
@@ -32,38 +28,18 @@ public static class Mathf
 
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 
-    public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-
     public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
     public static float MoveTowards(float current, float target, float maxDelta)
-        => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-
-    public static bool Approximately(float a, float b)
-        => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-
-    public static float Sign(float f) => f >= 0f ? 1f : -1f;
-
-    public static float Sqrt(float f) => MathF.Sqrt(f);
-
-    public static float Pow(float f, float p) => MathF.Pow(f, p);
+        => Abs(target - current) <= maxDelta ? target : current + (target >= current ? maxDelta : -maxDelta);
 
     public static float Sin(float f) => MathF.Sin(f);
 
     public static float Cos(float f) => MathF.Cos(f);
 
-    public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-
     public static float Floor(float f) => MathF.Floor(f);
 
-    public static float Ceil(float f) => MathF.Ceiling(f);
-
     // Unity rounds halves to even, as Math.Round does.
-    public static float Round(float f) => MathF.Round(f);
-
-    public static int FloorToInt(float f) => (int)MathF.Floor(f);
-
-    public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
 
     public static int RoundToInt(float f) => (int)MathF.Round(f);
 

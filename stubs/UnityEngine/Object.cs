@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Object (Unity can't be had here): names, Instantiate, Destroy and the
+// Stand-in for UnityEngine.Object: names, Instantiate, Destroy and the
 // "destroyed equals null" comparison that Unity code relies on.
 using System;
 using System.Collections.Generic;
@@ -23,8 +23,6 @@ public class Object
     internal virtual string GetName() => _name;
 
     internal virtual void SetName(string value) => _name = value;
-
-    public int GetInstanceID() => _id;
 
     public override string ToString() => $"{name} ({GetType().FullName})";
 
@@ -55,32 +53,16 @@ public class Object
 
     public override int GetHashCode() => _id;
 
-    public static T Instantiate<T>(T original) where T : Object
-        => (T)Cloner.Clone(original, null, false, false);
-
     public static T Instantiate<T>(T original, Transform parent) where T : Object
-        => Instantiate(original, parent, false);
+        => (T)Cloner.Clone(original, parent);
 
-    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        => (T)Cloner.Clone(original, parent, parent is not null, worldPositionStays);
-
-    public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, false);
-
-    public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
-
-    public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        => Cloner.Clone(original, parent, parent is not null, instantiateInWorldSpace);
-
-    // Unity destroys at the end of the frame (after LateUpdate), or t seconds later.
-    public static void Destroy(Object obj) => Destroy(obj, 0f);
-
-    public static void Destroy(Object obj, float t)
+    // Unity destroys at the end of the frame (after LateUpdate).
+    public static void Destroy(Object obj)
     {
-        if (obj is null || obj._destroyed)
+        if (obj is not null && !obj._destroyed)
         {
-            return;
+            Frames.QueueDestroy(obj);
         }
-        Frames.QueueDestroy(obj, t);
     }
 
     public static void DestroyImmediate(Object obj)

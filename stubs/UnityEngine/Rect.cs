@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rect (Unity can't be had here).
+// Stand-in for UnityEngine.Rect.
 using System;
 using System.Globalization;
 
@@ -14,62 +14,20 @@ public struct Rect : IEquatable<Rect>
         this.height = height;
     }
 
-    public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
-    {
-    }
-
-    public static Rect zero => new(0f, 0f, 0f, 0f);
-
     public float x { get; set; }
     public float y { get; set; }
     public float width { get; set; }
     public float height { get; set; }
 
-    public Vector2 position
-    {
-        get => new(x, y);
-        set { x = value.x; y = value.y; }
-    }
-
-    public Vector2 size
-    {
-        get => new(width, height);
-        set { width = value.x; height = value.y; }
-    }
-
-    public Vector2 center => new(x + width / 2f, y + height / 2f);
+    public Vector2 size => new(width, height);
     public Vector2 min => new(xMin, yMin);
-    public Vector2 max => new(xMax, yMax);
 
-    public float xMin
-    {
-        get => Math.Min(x, x + width);
-        set { float old = xMax; x = value; width = old - x; }
-    }
-
-    public float yMin
-    {
-        get => Math.Min(y, y + height);
-        set { float old = yMax; y = value; height = old - y; }
-    }
-
-    public float xMax
-    {
-        get => Math.Max(x, x + width);
-        set => width = value - x;
-    }
-
-    public float yMax
-    {
-        get => Math.Max(y, y + height);
-        set => height = value - y;
-    }
-
-    public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new(xmin, ymin, xmax - xmin, ymax - ymin);
+    public float xMin => Math.Min(x, x + width);
+    public float yMin => Math.Min(y, y + height);
+    public float xMax => Math.Max(x, x + width);
+    public float yMax => Math.Max(y, y + height);
 
     public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-
-    public bool Contains(Vector3 point) => Contains(new Vector2(point.x, point.y));
 
     public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
         => new(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ScriptableObject (Unity can't be had here): an asset object made by
+// Stand-in for UnityEngine.ScriptableObject: an asset object made by
 // CreateInstance (the Input System's InputActionAsset derives from it).
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Transform and RectTransform (Unity can't be had here): the hierarchy
+// Stand-in for UnityEngine's Transform and RectTransform: the hierarchy
 // (parent, children, sibling order, Find) and a plain TRS pose; a RectTransform adds the UI size.
 using System;
 using System.Collections;
@@ -23,8 +23,6 @@ public class Transform : Component, IEnumerable
         set => SetParent(value, true);
     }
 
-    public Transform root => _parent is null ? this : _parent.root;
-
     public int childCount => _children.Count;
 
     public Vector3 position
@@ -41,18 +39,6 @@ public class Transform : Component, IEnumerable
 
     public Vector3 lossyScale => _parent is null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
-    public Vector3 eulerAngles
-    {
-        get => rotation.eulerAngles;
-        set => rotation = Quaternion.Euler(value);
-    }
-
-    public Vector3 localEulerAngles
-    {
-        get => localRotation.eulerAngles;
-        set => localRotation = Quaternion.Euler(value);
-    }
-
     public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
 
     public Vector3 InverseTransformPoint(Vector3 point)
@@ -64,19 +50,10 @@ public class Transform : Component, IEnumerable
 
     private static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-    public void Rotate(float xAngle, float yAngle, float zAngle)
-        => localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
-
     public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
     {
         this.localPosition = localPosition;
         this.localRotation = localRotation;
-    }
-
-    public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-    {
-        this.position = position;
-        this.rotation = rotation;
     }
 
     public void SetParent(Transform parent) => SetParent(parent, true);
@@ -159,20 +136,6 @@ public class Transform : Component, IEnumerable
         return current;
     }
 
-    public bool IsChildOf(Transform parent)
-    {
-        for (Transform? t = this; t is not null; t = t._parent)
-        {
-            if (t == parent)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
-
-    public int GetSiblingIndex() => _parent is null ? 0 : _parent._children.IndexOf(this);
-
     public void SetSiblingIndex(int index)
     {
         if (_parent is null)
@@ -185,8 +148,6 @@ public class Transform : Component, IEnumerable
     }
 
     public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
 
     public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
@@ -231,21 +192,6 @@ public sealed class RectTransform : Transform
         }
     }
 
-    public void SetSizeWithCurrentAnchors(Axis axis, float size)
-    {
-        Vector2 current = rect.size;
-        Vector2 delta = sizeDelta;
-        if (axis == Axis.Horizontal)
-        {
-            delta.x += size - current.x;
-        }
-        else
-        {
-            delta.y += size - current.y;
-        }
-        sizeDelta = delta;
-    }
-
     internal override void CopyPose(Transform from)
     {
         base.CopyPose(from);
@@ -256,11 +202,5 @@ public sealed class RectTransform : Transform
             anchorMax = r.anchorMax;
             pivot = r.pivot;
         }
-    }
-
-    public enum Axis
-    {
-        Horizontal,
-        Vertical,
     }
 }

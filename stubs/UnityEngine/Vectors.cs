@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Vector2, Vector3 and Quaternion (Unity can't be had here).
+// Stand-in for UnityEngine's Vector2, Vector3 and Quaternion.
 using System;
 using System.Globalization;
 
@@ -17,10 +17,6 @@ public struct Vector2 : IEquatable<Vector2>
 
     public static Vector2 zero => new(0f, 0f);
     public static Vector2 one => new(1f, 1f);
-    public static Vector2 up => new(0f, 1f);
-    public static Vector2 down => new(0f, -1f);
-    public static Vector2 left => new(-1f, 0f);
-    public static Vector2 right => new(1f, 0f);
 
     public float magnitude => MathF.Sqrt(x * x + y * y);
     public float sqrMagnitude => x * x + y * y;
@@ -33,15 +29,6 @@ public struct Vector2 : IEquatable<Vector2>
             return m > 1E-05f ? this / m : zero;
         }
     }
-
-    public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-    public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-    public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-    public static Vector2 Scale(Vector2 a, Vector2 b) => new(a.x * b.x, a.y * b.y);
-
-    public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-        => vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
@@ -84,12 +71,6 @@ public struct Vector3 : IEquatable<Vector3>
 
     public static Vector3 zero => new(0f, 0f, 0f);
     public static Vector3 one => new(1f, 1f, 1f);
-    public static Vector3 up => new(0f, 1f, 0f);
-    public static Vector3 down => new(0f, -1f, 0f);
-    public static Vector3 left => new(-1f, 0f, 0f);
-    public static Vector3 right => new(1f, 0f, 0f);
-    public static Vector3 forward => new(0f, 0f, 1f);
-    public static Vector3 back => new(0f, 0f, -1f);
 
     public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
     public float sqrMagnitude => x * x + y * y + z * z;
@@ -104,10 +85,7 @@ public struct Vector3 : IEquatable<Vector3>
     }
 
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-    public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-    public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
     public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
 
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -154,18 +132,6 @@ public struct Quaternion : IEquatable<Quaternion>
 
     public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
-    public Vector3 eulerAngles
-    {
-        get
-        {
-            float sx = Math.Clamp(2f * (w * x - y * z), -1f, 1f);
-            float ax = MathF.Asin(sx);
-            float ay = MathF.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-            float az = MathF.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
-            return new Vector3(Wrap(ax * Mathf.Rad2Deg), Wrap(ay * Mathf.Rad2Deg), Wrap(az * Mathf.Rad2Deg));
-        }
-    }
-
     private static float Wrap(float degrees)
     {
         degrees %= 360f;
@@ -187,12 +153,6 @@ public struct Quaternion : IEquatable<Quaternion>
         var q = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
         float m = MathF.Sqrt(Dot(q, q));
         return m > 0f ? new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m) : identity;
-    }
-
-    public static float Angle(Quaternion a, Quaternion b)
-    {
-        float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-        return dot > 0.999999f ? 0f : MathF.Acos(dot) * 2f * Mathf.Rad2Deg;
     }
 
     public static Quaternion operator *(Quaternion a, Quaternion b) => new(

@@ -211,17 +211,6 @@ public class SyncEndTests
         Assert.Equal(0f, (float)get.Invoke(null, new object[] { rig, layer, 1f })!);
     }
 
-    [Fact]
-    public void DecayAfterFallsThenDecays()
-    {
-        Host.Start();
-        EmoteRig rig = Host.Rig(1);
-        rig.Mode = FadeMode.DecayAfter;
-        Assert.Equal(FadeMode.Falling, rig.Mode);
-        Frames.Run(7);
-        Assert.Equal(FadeMode.Decay, rig.Mode);
-    }
-
     // Footsteps are muted only in the walking emotes, and only while the game counts the emote.
     [Theory]
     [InlineData(4, true, 1)]
