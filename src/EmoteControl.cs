@@ -85,7 +85,7 @@ internal static class EmoteControl
         _lastStart = Time.time;
         // Current is set (by Play) before Started: the handlers read it.
         rig.Play(id);
-        RaiseStarted(player, id);
+        Started?.Invoke(player, id);
         // After the handlers, so a drawing they send goes out before the start that shows it.
         EmoteSync.SendStart(GetIndex(player), id);
         return true;
@@ -137,7 +137,7 @@ internal static class EmoteControl
 
         rig.Current = 0;
         rig.Mode = mode;
-        RaiseEnded(player!);
+        Ended?.Invoke(player!);
     }
 
     /// <summary>Another player started emote <paramref name="emote"/>, or stopped (0).</summary>
@@ -157,7 +157,7 @@ internal static class EmoteControl
 
         player!.performingEmote = true;
         rig.Play(emote);
-        RaiseStarted(player, emote);
+        Started?.Invoke(player, emote);
     }
 
     // 3 or 4 pressed while it plays switches to its second take (1003, 1004), and pressed again
@@ -165,42 +165,5 @@ internal static class EmoteControl
     private static int Variant(int current, int id)
     {
         return (id == 3 || id == 4) && current == id ? id + 1000 : id;
-    }
-
-    // Each handler on its own, so one that throws leaves the others (and the sync) running.
-    private static void RaiseStarted(PlayerControllerB player, int emote)
-    {
-        if (Started == null)
-            return;
-
-        foreach (Action<PlayerControllerB, int> handler in Started.GetInvocationList())
-        {
-            try
-            {
-                handler(player, emote);
-            }
-            catch (Exception ex)
-            {
-                Plugin.Log.LogError($"An emote start handler failed: {ex}");
-            }
-        }
-    }
-
-    private static void RaiseEnded(PlayerControllerB player)
-    {
-        if (Ended == null)
-            return;
-
-        foreach (Action<PlayerControllerB> handler in Ended.GetInvocationList())
-        {
-            try
-            {
-                handler(player);
-            }
-            catch (Exception ex)
-            {
-                Plugin.Log.LogError($"An emote end handler failed: {ex}");
-            }
-        }
     }
 }
