@@ -20,8 +20,7 @@ public class DrawSyncGalleryTests
     private static void OpenSign()
     {
         Host.Start();
-        Host.Wait();
-        Host.Press("<Keyboard>/0", 30);
+        Host.Key("0");
         Click("Brush");
         Click("Swatch0");
     }

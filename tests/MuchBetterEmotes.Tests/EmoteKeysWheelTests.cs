@@ -47,8 +47,7 @@ public class EmoteKeysWheelTests
         Host.Press("<Keyboard>/4");
         Host.Press("<Keyboard>/5", 20);
         Assert.Equal(4, rig.Current);
-        Host.Wait();
-        Host.Press("<Keyboard>/5");
+        Host.Key("5", 1);
         Assert.Equal(5, rig.Current);
         // Another player's emotes only come from the network.
         Assert.False(EmoteControl.TryStart(Lobby.Player(1), 3));
@@ -228,8 +227,7 @@ public class EmoteKeysWheelTests
     public void WheelReleaseStartsStopsOrPlaysGameEmote(string how, int current, bool emoting)
     {
         Host.Start();
-        Host.Wait();
-        Host.Press("<Keyboard>/4");
+        Host.Key("4", 1);
         Host.Wait();
         With(ConfigManager.StopOutside, how != "outside-keep", () => With(ConfigManager.Shy, how != "noshy", () =>
         {

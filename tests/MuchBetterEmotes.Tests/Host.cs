@@ -63,6 +63,20 @@ internal static class Host
         Frames.Run(after);
     }
 
+    /// <summary>Presses a key past the emote cooldown, then runs the given frames.</summary>
+    public static void Key(string key, int after = 30)
+    {
+        Wait();
+        Press("<Keyboard>/" + key, after);
+    }
+
+    /// <summary>No remembered drawing, so the next round's sign opens blank.</summary>
+    public static void ForgetDrawing()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(DrawingFiles.LastPath)!);
+        File.Delete(DrawingFiles.LastPath);
+    }
+
     /// <summary>Runs past the emote cooldown.</summary>
     public static void Wait(float seconds = 0.6f) => Frames.Run((int)(seconds * 60f) + 1);
 }

@@ -19,16 +19,8 @@ public class PadDrawingTests
 
     private static void OpenSign()
     {
-        Host.Wait();
-        Host.Press("<Keyboard>/0", 30);
+        Host.Key("0");
         Assert.True(DrawPanel.IsOpen);
-    }
-
-    // No remembered drawing: the sign opens blank and leaves none behind.
-    private static void Forget()
-    {
-        if (File.Exists(DrawingFiles.LastPath))
-            File.Delete(DrawingFiles.LastPath);
     }
 
     [Fact]
@@ -40,7 +32,7 @@ public class PadDrawingTests
         (pen.Tool, pen.Size) = (PenTool.Brush, 8); // the pen outlives panels and tests
         try
         {
-            Forget();
+            Host.ForgetDrawing();
             InputSystem.Set("<Mouse>/position", 960f, 540f);
             Mouse real = Mouse.current;
             OpenSign();
@@ -137,7 +129,7 @@ public class PadDrawingTests
         finally
         {
             (pen.Tool, pen.Size, pen.Color) = (tool0, size0, color0);
-            Forget();
+            Host.ForgetDrawing();
         }
     }
 

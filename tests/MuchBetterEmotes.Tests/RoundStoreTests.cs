@@ -16,18 +16,6 @@ public class RoundStoreTests
 {
     private static string File1 => DrawingFiles.LastPath;
 
-    private static void NoFile()
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(File1)!);
-        File.Delete(File1);
-    }
-
-    private static void Key(string key, int after = 10)
-    {
-        Host.Wait();
-        Host.Press("<Keyboard>/" + key, after);
-    }
-
     private static DrawLog Book(int player) => SignCanvases.Book.Get(player);
 
     private static Stroke Line(int color, int size, params ushort[] xy)
@@ -58,8 +46,8 @@ public class RoundStoreTests
     public void DrawingComesBackNextRoundHeldUntilShown()
     {
         Host.Start();
-        NoFile();
-        Key("0");
+        Host.ForgetDrawing();
+        Host.Key("0", 10);
         InputSystem.Set("<Mouse>/position", 960f, 540f);
         Frames.Run();
         InputSystem.Set("<Mouse>/leftButton", 1f);
@@ -68,15 +56,15 @@ public class RoundStoreTests
         Frames.Run();
         InputSystem.Set("<Mouse>/leftButton", 0f);
         Frames.Run();
-        Key("enter"); // shown, so nothing is held any more
+        Host.Key("enter", 10); // shown, so nothing is held any more
         Assert.False(DrawSync.Hold);
         Assert.Contains("\"Counts\":[2]", File.ReadAllText(File1));
 
         Host.Start();
-        Key("0");
+        Host.Key("0", 10);
         Assert.Equal(2, Book(0).PointCount);
         Assert.False(Sent("Stroke"));
-        Key("enter");
+        Host.Key("enter", 10);
         Assert.Equal(1010, Host.Rig(0).Current);
         Assert.True(Sent("Stroke"));
     }
@@ -85,26 +73,26 @@ public class RoundStoreTests
     public void SavesOnlyChangesAndDeletesAnEmptySign()
     {
         Host.Start();
-        NoFile();
-        Key("0");
+        Host.ForgetDrawing();
+        Host.Key("0", 10);
         Book(0).AddStroke(Line(0xFF0000, 8, 1, 2, 3, 4));
-        Key("escape");
+        Host.Key("escape", 10);
         Assert.True(File.Exists(File1));
 
         var old = new DateTime(2020, 1, 1);
         File.SetLastWriteTimeUtc(File1, old);
-        Key("0");
-        Key("escape");
+        Host.Key("0", 10);
+        Host.Key("escape", 10);
         Assert.Equal(old, File.GetLastWriteTimeUtc(File1));
 
-        Key("0");
+        Host.Key("0", 10);
         Book(0).AddStroke(Line(0, 4, 5, 6));
-        Key("escape");
+        Host.Key("escape", 10);
         Assert.Contains("\"Counts\":[2,1]", File.ReadAllText(File1));
 
-        Key("0");
+        Host.Key("0", 10);
         Book(0).Clear();
-        Key("escape");
+        Host.Key("escape", 10);
         Assert.False(File.Exists(File1));
     }
 
@@ -116,10 +104,10 @@ public class RoundStoreTests
         {
             // A damaged file is not read, so closing an empty sign does not delete it.
             Host.Start();
-            NoFile();
+            Host.ForgetDrawing();
             File.WriteAllText(File1, "{broken");
-            Key("0");
-            Key("escape");
+            Host.Key("0", 10);
+            Host.Key("escape", 10);
             Assert.Equal("{broken", File.ReadAllText(File1));
 
             // A newer file is neither read nor written over, and nothing is written for the rest
@@ -127,18 +115,18 @@ public class RoundStoreTests
             const string newer = "{\"Version\":2,\"Counts\":[1],\"X\":[5],\"Y\":[5]}";
             File.WriteAllText(File1, newer);
             Host.Start();
-            Key("0");
+            Host.Key("0", 10);
             Assert.Equal(0, Book(0).PointCount);
             Assert.Contains(Host.Log, l => l.Contains("newer version"));
             Book(0).AddStroke(Line(0, 4, 5, 6));
-            Key("escape");
+            Host.Key("escape", 10);
             Assert.Equal(newer, File.ReadAllText(File1));
 
             File.Delete(File1);
             Host.Start();
-            Key("0");
+            Host.Key("0", 10);
             Book(0).AddStroke(Line(0, 4, 5, 6));
-            Key("escape");
+            Host.Key("escape", 10);
             Assert.False(File.Exists(File1));
         }
         finally
@@ -239,8 +227,8 @@ public class RoundStoreTests
     public void LeavingTheGameClosesThePanelAndResets()
     {
         Host.Start();
-        NoFile();
-        Key("0");
+        Host.ForgetDrawing();
+        Host.Key("0", 10);
         Book(0).AddStroke(Line(0, 4, 5, 6));
         DrawSync.Hold = true;
         var local = Host.Local;
@@ -276,7 +264,7 @@ public class RoundStoreTests
         Emoting.EmotingPlayers.Add(Host.Local);
         try
         {
-            Key("4");
+            Host.Key("4", 10);
             Host.Wait();
             InputSystem.Set("<Keyboard>/v", 1f);
             Frames.Run(2);
@@ -291,7 +279,7 @@ public class RoundStoreTests
         {
             Emoting.EmotingPlayers.Clear();
         }
-        Key("4");
+        Host.Key("4", 10);
         Assert.Equal(4, Host.Rig(0).Current);
     }
 
@@ -305,7 +293,7 @@ public class RoundStoreTests
         {
             Host.Start();
             Assert.All(Enumerable.Range(0, 4), i => Assert.Null(Host.Rig(i).Legs));
-            Key("9", 30); // Prisyadka, the emote that shows the legs
+            Host.Key("9"); // Prisyadka, the emote that shows the legs
             Assert.Equal(9, Host.Rig(0).Current);
             Assert.Empty(Frames.Errors);
         }

@@ -25,11 +25,9 @@ public class SignPanelTests : IDisposable
     private void Open()
     {
         Host.Start();
-        if (File.Exists(DrawingFiles.LastPath))
-            File.Delete(DrawingFiles.LastPath);
+        Host.ForgetDrawing();
         Dispose();
-        Host.Wait();
-        Host.Press("<Keyboard>/0", 2);
+        Host.Key("0", 2);
     }
 
     private static Transform At(string path) => DrawPanel.Current.transform.Find("Content/" + path);
@@ -277,15 +275,12 @@ public class SignPanelTests : IDisposable
         Click("Show"); // nothing drawn: put away instead
         Assert.Equal((false, 0), (DrawPanel.IsOpen, rig.Current));
 
-        Host.Wait();
-        Host.Press("<Keyboard>/0", 2);
+        Host.Key("0", 2);
         Stroke(0.2f, 0.5f, 0.6f, 0.5f);
-        Host.Wait();
-        Host.Press("<Keyboard>/enter");
+        Host.Key("enter", 1);
         Assert.Equal((false, 1010, true), (DrawPanel.IsOpen, rig.Current, rig.Board.enabled));
 
-        Host.Wait();
-        Host.Press("<Keyboard>/0", 2);
+        Host.Key("0", 2);
         Assert.Equal($"{Log.PointCount}/8192", Text("Counter"));
         Click("PutAway");
         Assert.Equal((false, 0, false), (DrawPanel.IsOpen, rig.Current, rig.Board.enabled));

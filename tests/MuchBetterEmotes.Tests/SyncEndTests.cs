@@ -12,13 +12,6 @@ public class SyncEndTests
 {
     private const string Start = "MuchBetterEmotes_Start";
 
-    // A key pressed past the cooldown, then half a second for the emote to show.
-    private static void Key(string key)
-    {
-        Host.Wait();
-        Host.Press("<Keyboard>/" + key, 30);
-    }
-
     private static void Net(int from, int player, int emote) =>
         Transport.Receive(Start, (ulong)from, $"{{\"Player\":{player},\"Emote\":{emote}}}");
 
@@ -32,8 +25,8 @@ public class SyncEndTests
     public void ClientSendsItsEmotesAndPlaysOthers()
     {
         Host.Start(false);
-        Key("4");
-        Key("4");
+        Host.Key("4");
+        Host.Key("4");
         Assert.Equal(new[] { Sent("0", 1, 4), Sent("0", 1, 1004) }, Transport.Sent);
 
         Net(0, 2, 6);
@@ -54,7 +47,7 @@ public class SyncEndTests
     public void ServerChecksAndRelays()
     {
         Host.Start();
-        Key("5");
+        Host.Key("5");
         Assert.Equal(new[] { Sent("1,2,3", 0, 5) }, Transport.Sent);
         Transport.Clear();
 
@@ -157,7 +150,7 @@ public class SyncEndTests
         try
         {
             if (player == 0)
-                Key("5");
+                Host.Key("5");
             else
                 Net(player, player, 5);
             Frames.Run(30);
@@ -233,7 +226,7 @@ public class SyncEndTests
         Host.Start();
         static bool Shown(GrabbableObject item) => item.GetComponentInChildren<MeshRenderer>(true).enabled;
         GrabbableObject first = Lobby.Give(0);
-        Key("6");
+        Host.Key("6");
         Assert.False(Shown(first));
         int steps = Steps(0);
         Lobby.Step(0);
@@ -259,7 +252,7 @@ public class SyncEndTests
         ConfigManager.HideHeldItem.Value = false;
         try
         {
-            Key("5");
+            Host.Key("5");
             Assert.Equal(5, Host.Rig(0).Current);
             Assert.True(Shown(first));
         }
@@ -279,13 +272,13 @@ public class SyncEndTests
             var player = Host.Local;
             Transform target = player.localArmsRotationTarget;
             var legs = Host.Rig(0).Legs!;
-            Key("9");
+            Host.Key("9");
             Assert.False(legs.forceRenderingOff);
             Assert.Same(player.thisPlayerModel.sharedMaterial, legs.sharedMaterial);
             Assert.NotSame(target, player.localArmsRotationTarget);
             Assert.Same(target.parent.parent, player.localArmsRotationTarget.parent);
 
-            Key("4");
+            Host.Key("4");
             Assert.True(legs.forceRenderingOff);
             Assert.Same(target, player.localArmsRotationTarget);
         }
