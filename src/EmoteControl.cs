@@ -27,14 +27,14 @@ internal static class EmoteControl
     /// <summary>The player in slot <paramref name="index"/>, or null outside a game or range.</summary>
     public static PlayerControllerB? GetPlayer(int index)
     {
-        PlayerControllerB[]? players = StartOfRound.Instance != null ? StartOfRound.Instance.allPlayerScripts : null;
+        PlayerControllerB[]? players = Players;
         return players != null && index >= 0 && index < players.Length ? players[index] : null;
     }
 
     /// <summary>The player's slot, or -1 outside a game or for no player.</summary>
     public static int GetIndex(PlayerControllerB? player)
     {
-        PlayerControllerB[]? players = StartOfRound.Instance != null ? StartOfRound.Instance.allPlayerScripts : null;
+        PlayerControllerB[]? players = Players;
         return player == null || players == null ? -1 : Array.IndexOf(players, player);
     }
 
@@ -42,6 +42,9 @@ internal static class EmoteControl
     public static int GetLocalIndex() => GetIndex(LocalPlayer);
 
     public static bool IsLocal(PlayerControllerB? player) => player != null && player == LocalPlayer;
+
+    private static PlayerControllerB[]? Players =>
+        StartOfRound.Instance != null ? StartOfRound.Instance.allPlayerScripts : null;
 
     private static PlayerControllerB? LocalPlayer =>
         GameNetworkManager.Instance != null ? GameNetworkManager.Instance.localPlayerController : null;

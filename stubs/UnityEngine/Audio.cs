@@ -11,7 +11,7 @@ public sealed class AudioClip : Object
 
 public sealed class AudioSource : Behaviour
 {
-    // Host side: every clip played since the last Frames.Reset, oldest first.
+    // Host side: every clip played, oldest first.
     public static List<AudioClip> Played { get; } = new();
 
     public void PlayOneShot(AudioClip clip) => Played.Add(clip);

@@ -25,25 +25,6 @@ public static class Frames
         }
     }
 
-    // Destroys every live object and starts time again (tests call it between tests).
-    public static void Reset()
-    {
-        foreach (GameObject go in GameObject.s_live.ToArray())
-        {
-            if (!go._destroyed && go.transform._parent is null)
-            {
-                Object.DestroyNow(go);
-            }
-        }
-        GameObject.s_live.Clear();
-        s_pending.Clear();
-        Errors.Clear();
-        Time.ResetClock();
-        Cursor.lockState = CursorLockMode.None;
-        Cursor.visible = true;
-        AudioSource.Played.Clear();
-    }
-
     private static void Step()
     {
         Time.Advance();
@@ -137,12 +118,6 @@ public static class Time
         unscaledTime += deltaTime;
         realtimeSinceStartup += deltaTime;
         frameCount++;
-    }
-
-    internal static void ResetClock()
-    {
-        deltaTime = time = unscaledTime = realtimeSinceStartup = 0f;
-        frameCount = 0;
     }
 }
 
