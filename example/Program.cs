@@ -11,6 +11,8 @@ using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
 using GameNetcodeStuff;
+using LethalConfig;
+using LethalConfig.ConfigItems;
 using LethalNetworkAPI;
 using TMPro;
 using UnityEngine;
@@ -24,7 +26,8 @@ const string Usage = """
       frame [N] | key NAME down|up | mouse X Y | mouse left|right down|up | scroll DY
       pad CONTROL X [Y] | type TEXT (\n Enter, \e Escape, \b Backspace) | click PATH | point PATH U V [drag]
       net NAME FROM JSON | player I FIELD VALUE (held item|beltbag, tme true|false for TooManyEmotes)
-      game round|disconnect|join I|leave I|kill I|pocket I|step I | show | save FILE.ppm
+      game round|disconnect|join I|leave I|kill I|pocket I|step I | show | save FILE.ppm [I]
+      config NAME VALUE (a LethalConfig menu item, --with lethalconfig)
     """;
 
 bool host = true;
@@ -125,7 +128,10 @@ void Run(string[] w, string raw)
             Show();
             break;
         case "save":
-            Save(w[1]);
+            Save(w[1], w.Length > 2 ? Lobby.Player(int.Parse(w[2])) : GameNetworkManager.Instance.localPlayerController);
+            break;
+        case "config":
+            Config(w[1..]);
             break;
         default:
             Console.WriteLine("! unknown input: " + raw + "\n" + Usage);
@@ -230,6 +236,12 @@ void Show()
     // The gamepad's drawn cursor (an image, no text) and the mouse device that drives the pointer.
     foreach (Transform t in canvas.GetComponentsInChildren<Transform>(false).Where(t => t.name == "PadCursor"))
         Console.WriteLine($"hud {PathOf(t, canvas)}: shown at {t.localPosition.x:0},{t.localPosition.y:0}, mouse {Mouse.current?.name}");
+    // LethalConfig's menu, as the player sees it there (empty unless LethalConfig is loaded).
+    foreach (BaseConfigItem item in LethalConfigManager.Items)
+    {
+        string kind = item is FloatSliderConfigItem slider ? $"slider {slider.Min}..{slider.Max}" : "check box";
+        Console.WriteLine($"menu [{item.Section}] {item.Name}: {kind}, {item.BaseConfigEntry.GetSerializedValue()}");
+    }
     Console.WriteLine($"sent {Transport.Sent.Count} message(s)");
     foreach (string sent in Transport.Sent)
         Console.WriteLine("  " + sent);
@@ -280,11 +292,26 @@ static string Faded(Transform t)
     return "";
 }
 
-// The local player's sign as the board's material shows it, as a binary PPM (P6), top row first.
-static void Save(string file)
+// A change in LethalConfig's menu: the item named NAME (it may have spaces) takes the last word,
+// applied through its entry as the menu does, so SettingChanged runs and the .cfg file is saved.
+static void Config(string[] w)
 {
-    PlayerControllerB player = GameNetworkManager.Instance.localPlayerController;
-    Transform sign = player.playerBodyAnimator.transform.Find("Sign") ?? throw new InvalidOperationException("the local player has no sign");
+    string name = string.Join(' ', w[..^1]);
+    BaseConfigItem? item = LethalConfigManager.Items.FirstOrDefault(i => i.Name == name);
+    if (item == null)
+    {
+        Console.WriteLine(LethalConfigManager.Items.Count == 0 ? "! config: LethalConfig is not loaded (--with lethalconfig)"
+            : $"! config: LethalConfig's menu has no item \"{name}\"");
+        return;
+    }
+    item.BaseConfigEntry.SetSerializedValue(w[^1]);
+    Console.WriteLine($"config [{item.Section}] {item.Name} = {item.BaseConfigEntry.GetSerializedValue()}");
+}
+
+// A player's sign as the board's material shows it, as a binary PPM (P6), top row first.
+static void Save(string file, PlayerControllerB player)
+{
+    Transform sign = player.playerBodyAnimator.transform.Find("Sign") ?? throw new InvalidOperationException($"player {player.playerClientId} has no sign");
     var texture = (Texture2D)sign.GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_BaseColorMap");
     Color32[] pixels = texture.GetPixels32();
     using var stream = File.Create(file);
