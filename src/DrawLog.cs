@@ -34,7 +34,7 @@ namespace MuchBetterEmotes
         public bool Open { get; private set; }
 
         // Erasing uses the color -1, and clearing the size 1. A text size packs
-        // a length and a scale from 128 up, which no size in pixels reaches.
+        // a length and a scale from 128 to 255, which no size in pixels reaches.
         public static bool IsValidStroke(int color, int size)
         {
             if (color < -1 || color > 0xFFFFFF) return false;
@@ -43,7 +43,7 @@ namespace MuchBetterEmotes
             return size >= 2 && size <= 32;
         }
 
-        public static bool IsText(int size) => size >= 128;
+        public static bool IsText(int size) => size >= 128 && size <= 255;
 
         public static int TextSize(int length, int scale)
             => 128 + (length - 1) * 4 + (scale - 1);

@@ -48,9 +48,9 @@ internal static class EmoteSync
             return;
         }
 
-        // Too many messages too fast are dropped; stopping (Emote 0) still goes through
-        // for a player who is dead or no longer controlled.
-        if (!RateBucket.TakeToken(_buckets, message.Player, UnityEngine.Time.realtimeSinceStartup, 16, 4f))
+        // Too many messages too fast are dropped, but never a stop (Emote 0), so no one is left
+        // emoting on the other screens.
+        if (!RateBucket.TakeToken(_buckets, message.Player, UnityEngine.Time.realtimeSinceStartup, 16, 4f) && message.Emote != 0)
         {
             return;
         }

@@ -68,12 +68,14 @@ public class SyncEndTests
         Assert.Equal(new[] { Sent("1,2", 3, 0) }, Transport.Sent);
         Assert.Equal(0, Host.Rig(3).Current);
 
-        // A burst of 16, after the bucket had 4 s to fill up.
+        // A burst of 16 starts, after the bucket had 4 s to fill up; a stop still goes through.
         Frames.Run(250);
         Transport.Clear();
         for (int i = 0; i < 20; i++)
-            Net(3, 3, 0);
+            Net(2, 2, 6);
         Assert.Equal(16, Transport.Sent.Count);
+        Net(2, 2, 0);
+        Assert.Equal(Sent("1,3", 2, 0), Transport.Sent[^1]);
     }
 
     [Fact]
