@@ -34,7 +34,7 @@ internal static class LCVRCompat
         _ready = true;
         // _ready is set first so a missing plugin or failed read is only attempted once, leaving
         // InVR false.
-        if (!Chainloader.PluginInfos.TryGetValue("io.daxcess.lcvr", out PluginInfo? info))
+        if (!Chainloader.PluginInfos.TryGetValue(ModGUIDs.LCVR, out PluginInfo? info))
             return;
 
         try

@@ -17,7 +17,7 @@ internal static class LethalConfigCompat
     /// <summary>
     /// The lookup runs once and is cached for later calls.
     /// </summary>
-    private static bool Present => _present ??= Chainloader.PluginInfos.ContainsKey("ainavt.lc.lethalconfig");
+    private static bool Present => _present ??= Chainloader.PluginInfos.ContainsKey(ModGUIDs.LethalConfig);
 
     /// <summary>Registers each of the plugin's settings with LethalConfig.</summary>
     public static void Register(ConfigFile config)

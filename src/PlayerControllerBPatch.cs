@@ -11,7 +11,7 @@ internal static class PlayerControllerBPatch
     [HarmonyPatch(nameof(PlayerControllerB.Start))]
     [HarmonyPostfix]
     [HarmonyPriority(Priority.Low)]
-    [HarmonyAfter("LethalPhones")]
+    [HarmonyAfter(ModGUIDs.LethalPhonesHarmony)]
     private static void CreateRig(PlayerControllerB __instance)
     {
         try

@@ -7,19 +7,19 @@ using UnityEngine;
 
 namespace MuchBetterEmotes
 {
-    [BepInPlugin("com.ralnotra.muchbetteremotes", "Much Better Emotes", "1.0.0")]
-    [BepInDependency("com.rune580.LethalCompanyInputUtils", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInDependency("LethalNetworkAPI", BepInDependency.DependencyFlags.HardDependency)]
-    [BepInDependency("ainavt.lc.lethalconfig", BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInDependency("FlipMods.TooManyEmotes", BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInDependency("io.daxcess.lcvr", BepInDependency.DependencyFlags.SoftDependency)]
-    [BepInDependency("com.ralnotra.firstpersonview", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInPlugin(MyPluginInfo.PLUGIN_GUID, MyPluginInfo.PLUGIN_NAME, MyPluginInfo.PLUGIN_VERSION)]
+    [BepInDependency(ModGUIDs.InputUtils, BepInDependency.DependencyFlags.HardDependency)]
+    [BepInDependency(ModGUIDs.LethalNetworkAPI, BepInDependency.DependencyFlags.HardDependency)]
+    [BepInDependency(ModGUIDs.LethalConfig, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(ModGUIDs.TooManyEmotes, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(ModGUIDs.LCVR, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(ModGUIDs.FirstPersonView, BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
     {
         public static Plugin Instance { get; private set; } = null!;
         public static new ManualLogSource Log { get; private set; } = null!;
 
-        private readonly Harmony _harmony = new("com.ralnotra.muchbetteremotes");
+        private readonly Harmony _harmony = new(MyPluginInfo.PLUGIN_GUID);
 
         private void Awake()
         {

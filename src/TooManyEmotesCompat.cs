@@ -46,7 +46,7 @@ internal static class TooManyEmotesCompat
     {
         _ready = true;
 
-        if (!Chainloader.PluginInfos.TryGetValue("FlipMods.TooManyEmotes", out PluginInfo? info))
+        if (!Chainloader.PluginInfos.TryGetValue(ModGUIDs.TooManyEmotes, out PluginInfo? info))
             return;
 
         try
