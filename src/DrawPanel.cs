@@ -435,7 +435,7 @@ internal sealed class DrawPanel : MonoBehaviour
     {
         // Any flush pushes the next timed flush 0.15 s out, so one pass of messages goes out at
         // most every 0.15 s during a continuous drag.
-        _nextFlush = Time.unscaledTime + 0.15f;
+        _nextFlush = Time.unscaledTime + Constants.Sync.FlushInterval;
         // With showing while drawing turned off, pending strokes are held back from others instead
         // of being sent as they arrive.
         if (!ConfigManager.ShowWhileDrawing.Value && DrawSync.Pending.Count > 0)

@@ -267,13 +267,13 @@ internal static class DrawSync
         return player != null
             && player.OwnerClientId == sender
             && player.isPlayerControlled
-            && RateBucket.TakeToken(_buckets, index, UnityEngine.Time.realtimeSinceStartup, 128, 20f);
+            && RateBucket.TakeToken(_buckets, index, UnityEngine.Time.realtimeSinceStartup, Constants.Sync.BucketSize, Constants.Sync.BucketRate);
     }
 
     private static bool AcceptEdit(int index, ulong sender)
     {
         return AcceptFrom(index, sender)
-            && RateBucket.TakeToken(_editBuckets, index, UnityEngine.Time.realtimeSinceStartup, 12, 12f);
+            && RateBucket.TakeToken(_editBuckets, index, UnityEngine.Time.realtimeSinceStartup, Constants.Sync.EditBucketSize, Constants.Sync.EditBucketRate);
     }
 
     private static bool IsRemote(int index)

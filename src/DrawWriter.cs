@@ -139,7 +139,7 @@ internal sealed class DrawWriter
         // message. Undo and clear entries always break the chain, so strokes after them never join
         // a message before them.
         if (index >= 0 && _entries[index].Kind == DrawKind.Stroke &&
-            _entries[index].PointCount + need <= 255)
+            _entries[index].PointCount + need <= Constants.Sync.ChunkSize)
             return index;
 
         _entries.Add(new Entry

@@ -50,7 +50,7 @@ internal static class EmoteSync
 
         // Too many messages too fast are dropped, but never a stop (Emote 0), so no one is left
         // emoting on the other screens.
-        if (!RateBucket.TakeToken(_buckets, message.Player, UnityEngine.Time.realtimeSinceStartup, 16, 4f) && message.Emote != 0)
+        if (!RateBucket.TakeToken(_buckets, message.Player, UnityEngine.Time.realtimeSinceStartup, Constants.Emotes.BucketSize, Constants.Emotes.BucketRate) && message.Emote != 0)
         {
             return;
         }

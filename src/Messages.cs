@@ -65,7 +65,7 @@ public struct StrokeData
         // Between 1 and 255 points per message, with the same number of X and Y values.
         int points = X.Length;
         int strokes = Starts.Length;
-        if (points < 1 || points > 255 || Y.Length != points)
+        if (points < 1 || points > Constants.Sync.ChunkSize || Y.Length != points)
         {
             return false;
         }
