@@ -39,23 +39,23 @@ namespace MuchBetterEmotes
         {
             if (color < -1 || color > 0xFFFFFF) return false;
             // Clear and text strokes need a real color, never the eraser's -1.
-            if (size == 1 || DrawLog.IsText(size)) return color >= 0;
-            return size >= 2 && size <= 32;
+            if (size == Constants.Brush.FillSize || IsText(size)) return color >= 0;
+            return size >= Constants.Draw.MinSize && size <= Constants.Draw.MaxSize;
         }
 
-        public static bool IsText(int size) => size >= 128 && size <= 255;
+        public static bool IsText(int size) => size >= Constants.Brush.TextSize && size <= 255;
 
         public static int TextSize(int length, int scale)
-            => 128 + (length - 1) * 4 + (scale - 1);
+            => Constants.Brush.TextSize + (length - 1) * Constants.Draw.MaxScale + (scale - 1);
 
-        public static int TextLength(int size) => (size - 128) / 4 + 1;
+        public static int TextLength(int size) => (size - Constants.Brush.TextSize) / Constants.Draw.MaxScale + 1;
 
-        public static int TextScale(int size) => (size - 128) % 4 + 1;
+        public static int TextScale(int size) => (size - Constants.Brush.TextSize) % Constants.Draw.MaxScale + 1;
 
         // A text stroke has its start point and then one point for every two
         // glyphs.
         public static int StrokePoints(int size)
-            => DrawLog.IsText(size) ? 1 + (TextLength(size) + 1) / 2 : 1;
+            => IsText(size) ? 1 + (TextLength(size) + 1) / 2 : 1;
 
         public ushort X(int point) => _x[point];
         public ushort Y(int point) => _y[point];
@@ -115,9 +115,9 @@ namespace MuchBetterEmotes
             _x[PointCount] = x;
             _y[PointCount] = y;
             PointCount++;
-            _left = DrawLog.IsText(size) ? DrawLog.StrokePoints(size) - 1 : 0;
+            _left = IsText(size) ? StrokePoints(size) - 1 : 0;
             // A clear stroke is one point and closes at once, so nothing can be added to it.
-            Open = size != 1;
+            Open = size != Constants.Brush.FillSize;
             return true;
         }
 
@@ -181,7 +181,7 @@ namespace MuchBetterEmotes
         {
             if (!GlyphFont.IsGlyph(x)) return false;
             bool lone
-                = _left == 1 && (DrawLog.TextLength(_sizes[StrokeCount - 1]) & 1) == 1;
+                = _left == 1 && (TextLength(_sizes[StrokeCount - 1]) & 1) == 1;
             return lone ? y == 0 : GlyphFont.IsGlyph(y);
         }
     }

@@ -139,11 +139,11 @@ namespace MuchBetterEmotes
         {
             // Each pen setting is taken only when valid, and otherwise the current pen keeps its
             // value.
-            if (ColorMath.TryParseHex(PenColor, out int color) && DrawLog.IsValidStroke(color, 2))
+            if (ColorMath.TryParseHex(PenColor, out int color) && DrawLog.IsValidStroke(color, Constants.Draw.MinSize))
                 pen.Color = color;
-            if (TryGetSize(PenRadius, out int size) && size >= 2 && size <= 32)
+            if (TryGetSize(PenRadius, out int size) && size >= Constants.Draw.MinSize && size <= Constants.Draw.MaxSize)
                 pen.Size = size;
-            if (TryGetSize(EraserRadius, out int erase) && erase >= 2 && erase <= 32)
+            if (TryGetSize(EraserRadius, out int erase) && erase >= Constants.Draw.MinSize && erase <= Constants.Draw.MaxSize)
                 pen.EraseSize = erase;
         }
 

@@ -367,7 +367,7 @@ namespace MuchBetterEmotes
             int y = ToPixel(log.Y(point), Height);
             int rows;
             // A size of 1 marks a fill stroke, with the point as the seed.
-            if (size == 1)
+            if (size == Constants.Brush.FillSize)
             {
                 _filled = true;
                 int filled = Flood(x, y, pixel, out rows);
@@ -560,7 +560,7 @@ namespace MuchBetterEmotes
 
         private static int[][] CreateDiscs()
         {
-            int[][] discs = new int[33][];
+            int[][] discs = new int[Constants.Draw.MaxSize + 1][];
             for (int size = 0; size < discs.Length; size++)
             {
                 int radius = size >> 1;

@@ -96,7 +96,7 @@ public struct StrokeData
 
             // Size 1 and text strokes have a fixed number of points.
             int end = i + 1 < strokes ? Starts[i + 1] : points;
-            if ((Sizes[i] == 1 || DrawLog.IsText(Sizes[i]))
+            if ((Sizes[i] == Constants.Brush.FillSize || DrawLog.IsText(Sizes[i]))
                 && end - Starts[i] != DrawLog.StrokePoints(Sizes[i]))
             {
                 return false;

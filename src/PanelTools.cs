@@ -545,12 +545,12 @@ internal sealed class PanelTools
 
     private int GetMin()
     {
-        return _pen.Tool == PenTool.Text ? 1 : 2;
+        return _pen.Tool == PenTool.Text ? 1 : Constants.Draw.MinSize;
     }
 
     private int GetMax()
     {
-        return _pen.Tool == PenTool.Text ? 4 : 32;
+        return _pen.Tool == PenTool.Text ? Constants.Draw.MaxScale : Constants.Draw.MaxSize;
     }
 
     /// <summary>Clamps and stores the tool size.</summary>

@@ -13,8 +13,8 @@ namespace MuchBetterEmotes {
         float _y;
 
         public int Color { get; set; }
-        public int Size { get; set; } = 8;
-        public int EraseSize { get; set; } = 16;
+        public int Size { get; set; } = Constants.Brush.Size;
+        public int EraseSize { get; set; } = Constants.Brush.EraseSize;
         public PenTool Tool { get; set; }
         public int TextScale { get; set; } = 1;
         public bool Down { get; private set; }
@@ -59,14 +59,14 @@ namespace MuchBetterEmotes {
             if (Tool == PenTool.Fill || Tool == PenTool.Text) return false;
             // Sub-two-pixel strokes aren't allowed; the point would be a
             // legal log point but indistinguishable from no ink at all.
-            if (ActiveSize < 2) return false;
+            if (ActiveSize < Constants.Draw.MinSize) return false;
             // The eraser is stored as colour -1 rather than a palette colour.
             int color = Tool == PenTool.Eraser ? -1 : Color;
             int size = ActiveSize;
             // Coordinates are stored as 16-bit units scaled to the 512 by 340 canvas, not as
             // pixels.
-            ushort ux = InkCanvas.ToUnit(x, 512);
-            ushort uy = InkCanvas.ToUnit(y, 340);
+            ushort ux = InkCanvas.ToUnit(x, Constants.Draw.Width);
+            ushort uy = InkCanvas.ToUnit(y, Constants.Draw.Height);
             if (!log.Begin(color, size, ux, uy)) return false;
             // New ink forks history — the redo stack dies. Clear it only
             // once we know the stroke exists.
@@ -82,13 +82,13 @@ namespace MuchBetterEmotes {
         public bool Fill(DrawLog log, DrawWriter pending, float x, float y, out int firstNew) {
             End();
             firstNew = log.PointCount;
-            ushort ux = InkCanvas.ToUnit(x, 512);
-            ushort uy = InkCanvas.ToUnit(y, 340);
+            ushort ux = InkCanvas.ToUnit(x, Constants.Draw.Width);
+            ushort uy = InkCanvas.ToUnit(y, Constants.Draw.Height);
             // A fill is logged as a one-point stroke of size 1; Down stays false, so later moves
             // add nothing to it.
-            if (!log.Begin(Color, 1, ux, uy)) return false;
+            if (!log.Begin(Color, Constants.Brush.FillSize, ux, uy)) return false;
             _redo.Clear();
-            pending.Begin(Color, 1, ux, uy);
+            pending.Begin(Color, Constants.Brush.FillSize, ux, uy);
             return true;
         }
 
@@ -101,11 +101,11 @@ namespace MuchBetterEmotes {
             if (!GlyphFont.IsValidText(text)) return false;
             // Only scales 1 to 4 are accepted. The capacity is checked before Begin, so a block
             // too large for the log is refused whole and never left half-written.
-            if (TextScale < 1 || TextScale > 4) return false;
+            if (TextScale < 1 || TextScale > Constants.Draw.MaxScale) return false;
             int size = DrawLog.TextSize(text.Length, TextScale);
             if (log.PointCount + DrawLog.StrokePoints(size) > log.Capacity) return false;
-            ushort ux = InkCanvas.ToUnit(x, 512);
-            ushort uy = InkCanvas.ToUnit(y, 340);
+            ushort ux = InkCanvas.ToUnit(x, Constants.Draw.Width);
+            ushort uy = InkCanvas.ToUnit(y, Constants.Draw.Height);
             if (!log.Begin(Color, size, ux, uy)) return false;
             pending.Begin(Color, size, ux, uy);
             // Characters are packed two per point, one in each coordinate. For "abc" that gives
@@ -125,10 +125,9 @@ namespace MuchBetterEmotes {
         public bool Move(DrawLog log, DrawWriter pending, float time,
             float x, float y, out int firstNew) {
             firstNew = log.PointCount;
-            // 0.033333335 s is 1/30 s. Comparing squared distance with 9 avoids a square root; 3
-            // px squared is 9.
-            if (!Down || time - _time < 0.033333335f) return false;
-            if (SqrDistance(x, y) < 9f) return false;
+            // Comparing the squared distance with the squared move avoids a square root.
+            if (!Down || time - _time < Constants.Draw.SampleInterval) return false;
+            if (SqrDistance(x, y) < Constants.Brush.MinMove * Constants.Brush.MinMove) return false;
 
             // Time and position update only when a point is kept, so slow drags still reach the 3
             // px threshold.
@@ -146,7 +145,7 @@ namespace MuchBetterEmotes {
             Down = false;
             // Very fast motion can deliver points less than a pixel apart, so
             // the final point is optional; arriving at the start adds nothing.
-            return SqrDistance(x, y) >= 1f && Add(log, pending, x, y);
+            return SqrDistance(x, y) >= Constants.Brush.ReleaseMove * Constants.Brush.ReleaseMove && Add(log, pending, x, y);
         }
 
         public bool Undo(DrawLog log, DrawWriter pending) {
@@ -198,8 +197,8 @@ namespace MuchBetterEmotes {
         }
 
         bool Add(DrawLog log, DrawWriter pending, float x, float y) {
-            ushort ux = InkCanvas.ToUnit(x, 512);
-            ushort uy = InkCanvas.ToUnit(y, 340);
+            ushort ux = InkCanvas.ToUnit(x, Constants.Draw.Width);
+            ushort uy = InkCanvas.ToUnit(y, Constants.Draw.Height);
             // A full log ends the stroke, so later moves stop trying to append.
             if (!log.Add(ux, uy)) {
                 End();
