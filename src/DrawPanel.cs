@@ -758,9 +758,9 @@ internal sealed class DrawPanel : MonoBehaviour
 
         // 8192 is the point cap shown to the player; at or above it the counter reads "full" and
         // the bar stays full.
-        _counter.text = count >= 8192 ? FullText : $"{count}/8192";
+        _counter.text = count >= Constants.Draw.MaxPoints ? FullText : $"{count}/{Constants.Draw.MaxPoints}";
 
-        float share = Mathf.Clamp01(count / 8192f);
+        float share = Mathf.Clamp01(count / (float)Constants.Draw.MaxPoints);
         _inkFill.sizeDelta = new Vector2(share * _inkRect.rect.width, 0f);
     }
 }

@@ -29,8 +29,8 @@ internal sealed class GalleryTools
     private readonly System.Func<int, bool> _load;
     private GameObject _root;
     private GameObject _drawingsLight;
-    private readonly Slot[] _slots = new Slot[8];
-    private readonly Texture2D[] _textures = new Texture2D[8];
+    private readonly Slot[] _slots = new Slot[Constants.Draw.Slots];
+    private readonly Texture2D[] _textures = new Texture2D[Constants.Draw.Slots];
     /// <summary>
     /// This is -1 when no decode is in progress. Otherwise it is the slot whose file is in _scratch
     /// and being replayed into _ink.
@@ -135,7 +135,7 @@ internal sealed class GalleryTools
             if (_textures[index] != null) continue;
             // 128 x 85 x 4 bytes is 43,520 bytes per texture, or 348,160 for all eight. Clamp
             // keeps bilinear sampling from wrapping across the edges.
-            var texture = new Texture2D(128, 85, TextureFormat.RGBA32, false);
+            var texture = new Texture2D(Constants.Panel.ThumbWidth, Constants.Panel.ThumbHeight, TextureFormat.RGBA32, false);
             texture.filterMode = FilterMode.Bilinear;
             texture.wrapMode = TextureWrapMode.Clamp;
             _textures[index] = texture;
@@ -186,10 +186,10 @@ internal sealed class GalleryTools
             if (next < 0) return;
 
             // Created on the first decode and kept for all later ones.
-            _ink ??= new InkCanvas(512, 340, AssetsLoader.BasePixels)
+            _ink ??= new InkCanvas(Constants.Draw.Width, Constants.Draw.Height, AssetsLoader.BasePixels)
                 { Font = AssetsLoader.Glyphs };
-            _scratch ??= new DrawLog(8192);
-            _pixels ??= new uint[128 * 85];
+            _scratch ??= new DrawLog(Constants.Draw.MaxPoints);
+            _pixels ??= new uint[Constants.Panel.ThumbWidth * Constants.Panel.ThumbHeight];
 
             // The log is emptied first so it holds only this slot's file.
             _scratch.Clear();
@@ -206,10 +206,10 @@ internal sealed class GalleryTools
             _job = next;
         }
 
-        int perFrame = 280000;
+        int perFrame = Constants.Replay.Budget;
         // With a Stopwatch.Frequency of 10,000,000 ticks per second, this deadline is 12,000 ticks
         // after now.
-        long stop = InkCanvas.Clock() + (long)(0.0012f * System.Diagnostics.Stopwatch.Frequency);
+        long stop = InkCanvas.Clock() + (long)(Constants.Replay.StepTime * System.Diagnostics.Stopwatch.Frequency);
         // False means the replay is unfinished. _job stays set, and the next frame resumes it with
         // a fresh budget and deadline.
         if (!_ink.StepReplay(_scratch, ref perFrame, stop)) return;
@@ -217,7 +217,7 @@ internal sealed class GalleryTools
         Texture2D texture = _textures[_job];
         // 512x340 to 128x85 is an exact factor of 4 on both axes, so each thumbnail pixel
         // corresponds to a 4x4 block of paint.
-        ThumbMath.Downsample(_ink.Pixels, 512, 340, _pixels, 128, 85);
+        ThumbMath.Downsample(_ink.Pixels, Constants.Draw.Width, Constants.Draw.Height, _pixels, Constants.Panel.ThumbWidth, Constants.Panel.ThumbHeight);
         // RGBA32 is four bytes per pixel, matching one uint per entry of the 10,880-entry buffer.
         texture.SetPixelData(_pixels, 0);
         texture.Apply(false);

@@ -116,7 +116,7 @@ namespace MuchBetterEmotes
                 _next++;
                 // The clock is read only every 32 points or after a fill or text stamp, because
                 // those can be costly; a deadline of 0 means no time limit.
-                if (deadline != 0L && (++steps % 32 == 0 || _filled) && Clock() >= deadline)
+                if (deadline != 0L && (++steps % Constants.Replay.ClockEvery == 0 || _filled) && Clock() >= deadline)
                 {
                     break;
                 }
@@ -481,7 +481,7 @@ namespace MuchBetterEmotes
                 // Integer luma with weights summing to 256 on the low, middle and high bytes;
                 // values under 128 are walls.
                 uint luma = (54u * (value & 255u) + 183u * ((value >> 8) & 255u) + 19u * ((value >> 16) & 255u)) >> 8;
-                walls[i] = luma < 128u;
+                walls[i] = luma < Constants.Brush.WallLuma;
             }
             _wallSource = basePixels;
             _wallMask = walls;

@@ -279,7 +279,7 @@ internal sealed class PanelTools
         Vector2 normalized = Rect.PointToNormalized(_viewRect.rect, local);
         // Maps view-local points to canvas pixels 0..511 by 0..339; points outside the view are
         // clamped to the edge.
-        return new Vector2(Mathf.Clamp01(normalized.x) * 511f, Mathf.Clamp01(normalized.y) * 339f);
+        return new Vector2(Mathf.Clamp01(normalized.x) * (Constants.Draw.Width - 1), Mathf.Clamp01(normalized.y) * (Constants.Draw.Height - 1));
     }
 
     /// <summary>Shows the ring cursor, or the live text ghost in text mode.</summary>
@@ -302,10 +302,10 @@ internal sealed class PanelTools
         Vector2 pixel = GetPixel(local);
         // Ghost origin is snapped through the canvas unit grid on a 512x340 pixel canvas, so it
         // lands on the same pixel the text stamp will use.
-        int left = InkCanvas.ToPixel(InkCanvas.ToUnit(pixel.x, 512), 512);
-        int bottom = InkCanvas.ToPixel(InkCanvas.ToUnit(pixel.y, 340), 340);
-        float scaleX = rect.width / 512f;
-        float scaleY = rect.height / 340f;
+        int left = InkCanvas.ToPixel(InkCanvas.ToUnit(pixel.x, Constants.Draw.Width), Constants.Draw.Width);
+        int bottom = InkCanvas.ToPixel(InkCanvas.ToUnit(pixel.y, Constants.Draw.Height), Constants.Draw.Height);
+        float scaleX = rect.width / Constants.Draw.Width;
+        float scaleY = rect.height / Constants.Draw.Height;
         string content = _text.text;
         FillGhost(content);
         // Each glyph is 8 by 16 pixels before TextScale, so 5 chars at scale 2 need 80 by 32
@@ -314,7 +314,7 @@ internal sealed class PanelTools
         int fullHeight = 16 * _pen.TextScale;
         // Clip the ghost at the right edge and at the bottom row; text drawn down from row bottom
         // has at most bottom + 1 rows.
-        int width = Mathf.Min(fullWidth, 512 - left);
+        int width = Mathf.Min(fullWidth, Constants.Draw.Width - left);
         int height = Mathf.Min(fullHeight, bottom + 1);
         _ghostRect.sizeDelta = new Vector2(width * scaleX, height * scaleY);
         _ghostRect.localPosition = new Vector3(rect.xMin + left * scaleX, rect.yMin + (bottom + 1) * scaleY, 0f);
@@ -400,7 +400,7 @@ internal sealed class PanelTools
     /// <summary>Ring diameter of a size in view units.</summary>
     private float GetDiameter(int size)
     {
-        float assume = _viewRect.rect.width / 512f;
+        float assume = _viewRect.rect.width / Constants.Draw.Width;
         // Diameter is rounded up to an odd pixel count, so sizes 4 and 5 both give 5 pixels, then
         // scaled to view units.
         return (2 * (size >> 1) + 1) * assume;

@@ -40,7 +40,7 @@ namespace MuchBetterEmotes {
 
         static bool _showOthers = true;
 
-        public static DrawBook Book { get; } = new DrawBook(8192);
+        public static DrawBook Book { get; } = new DrawBook(Constants.Draw.MaxPoints);
 
         // A player's log changed: a structural change replays the whole
         // canvas, new points are painted on top unless a replay is running.
@@ -71,7 +71,7 @@ namespace MuchBetterEmotes {
                 return;
             Refill();
             canvas.Ink.StartReplay();
-            canvas.Ink.StepReplay(log, ref _lane, Deadline(0.0048f));
+            canvas.Ink.StepReplay(log, ref _lane, Deadline(Constants.Replay.LocalTime));
         }
 
         public static bool TryRead(int player, int x, int y, out uint pixel) {
@@ -95,8 +95,8 @@ namespace MuchBetterEmotes {
                 return false;
             // The point goes through the same unit rounding strokes use, so the pixel tested
             // matches the one a logged fill would use.
-            int px = InkCanvas.ToPixel(InkCanvas.ToUnit(x, 512), 512);
-            int py = InkCanvas.ToPixel(InkCanvas.ToUnit(y, 340), 340);
+            int px = InkCanvas.ToPixel(InkCanvas.ToUnit(x, Constants.Draw.Width), Constants.Draw.Width);
+            int py = InkCanvas.ToPixel(InkCanvas.ToUnit(y, Constants.Draw.Height), Constants.Draw.Height);
             return canvas.Ink.CanFill(px, py, ColorMath.ToPixel(rgb));
         }
 
@@ -134,8 +134,8 @@ namespace MuchBetterEmotes {
             Refill();
             SignCanvas local = Find(EmoteControl.GetLocalIndex());
             if (local != null && local.Ink.Replaying)
-                local.Ink.StepReplay(Book.Get(local.Player), ref _lane, Deadline(0.0048f));
-            long deadline = Deadline(0.0012f);
+                local.Ink.StepReplay(Book.Get(local.Player), ref _lane, Deadline(Constants.Replay.LocalTime));
+            long deadline = Deadline(Constants.Replay.StepTime);
             int count = _canvases.Count;
             for (int i = 0; i < count; i++) {
                 // _turn rotates the start index each frame, so a canvas late in the list isn't
@@ -199,8 +199,8 @@ namespace MuchBetterEmotes {
             if (frame == _stamp)
                 return;
             _stamp = frame;
-            _budget = 280000;
-            _lane = 1120000;
+            _budget = Constants.Replay.Budget;
+            _lane = Constants.Replay.LocalBudget;
         }
 
         static long Deadline(float seconds) {
@@ -211,7 +211,7 @@ namespace MuchBetterEmotes {
             DrawLog log = Book.Get(canvas.Player);
             Refill();
             if (canvas != Find(EmoteControl.GetLocalIndex())) {
-                canvas.Ink.PaintNew(log, ref _budget, Deadline(0.0012f));
+                canvas.Ink.PaintNew(log, ref _budget, Deadline(Constants.Replay.StepTime));
                 return;
             }
             // A new local stroke starts here: snapshot the canvas first.
@@ -223,7 +223,7 @@ namespace MuchBetterEmotes {
             // Local painting draws from _lane but also charges the shared budget, so others slow
             // down while the local player draws.
             int before = _lane;
-            canvas.Ink.PaintNew(log, ref _lane, Deadline(0.0048f));
+            canvas.Ink.PaintNew(log, ref _lane, Deadline(Constants.Replay.LocalTime));
             _budget -= before - _lane;
         }
 
@@ -304,8 +304,8 @@ namespace MuchBetterEmotes {
             Material signMat = GetSignMat();
             if (basePixels == null || signMat == null)
                 return null;
-            var ink = new InkCanvas(512, 340, basePixels) { Font = AssetsLoader.Glyphs };
-            var texture = new Texture2D(512, 340, TextureFormat.RGBA32, false, false);
+            var ink = new InkCanvas(Constants.Draw.Width, Constants.Draw.Height, basePixels) { Font = AssetsLoader.Glyphs };
+            var texture = new Texture2D(Constants.Draw.Width, Constants.Draw.Height, TextureFormat.RGBA32, false, false);
             texture.filterMode = FilterMode.Bilinear;
             texture.wrapMode = TextureWrapMode.Clamp;
             texture.SetPixelData(ink.Pixels, 0, 0);
