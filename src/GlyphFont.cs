@@ -28,17 +28,17 @@ namespace MuchBetterEmotes
             {
                 return false;
             }
-            bool[] ink = new bool[Count * 16 * 8];
+            bool[] ink = new bool[Count * Constants.Glyph.Height * Constants.Glyph.Width];
             for (int glyph = 0; glyph < Count; glyph++)
             {
-                int left = glyph % 16 * 8;
-                int top = glyph / 16 * 16;
-                for (int row = 0; row < 16; row++)
+                int left = glyph % Constants.Glyph.Columns * Constants.Glyph.Width;
+                int top = glyph / Constants.Glyph.Columns * Constants.Glyph.Height;
+                for (int row = 0; row < Constants.Glyph.Height; row++)
                 {
-                    for (int column = 0; column < 8; column++)
+                    for (int column = 0; column < Constants.Glyph.Width; column++)
                     {
                         // Alpha above 127 counts as ink.
-                        ink[(glyph * 16 + row) * 8 + column] = alpha[(top + row) * width + left + column] > 127;
+                        ink[(glyph * Constants.Glyph.Height + row) * Constants.Glyph.Width + column] = alpha[(top + row) * width + left + column] > 127;
                     }
                 }
             }
@@ -48,13 +48,13 @@ namespace MuchBetterEmotes
 
         public static bool IsGlyph(int code)
         {
-            return code >= 32 && code <= 126;
+            return code >= Constants.Glyph.First && code <= Constants.Glyph.Last;
         }
 
         public static bool IsValidText(string text)
         {
             // Text must be 1 to 32 printable ASCII characters.
-            if (text == null || text.Length < 1 || text.Length > 32)
+            if (text == null || text.Length < 1 || text.Length > Constants.Draw.MaxText)
             {
                 return false;
             }
@@ -72,7 +72,7 @@ namespace MuchBetterEmotes
         {
             // Returns '\0' to reject a character once the text is full or when the character has
             // no glyph.
-            if (text.Length >= 32 || !IsGlyph(added))
+            if (text.Length >= Constants.Draw.MaxText || !IsGlyph(added))
             {
                 return '\0';
             }
@@ -82,7 +82,7 @@ namespace MuchBetterEmotes
         public bool IsInk(int code, int x, int y)
         {
             // The code is not range checked; callers must pass values 32..126.
-            return _ink[((code - 32) * 16 + y) * 8 + x];
+            return _ink[((code - Constants.Glyph.First) * Constants.Glyph.Height + y) * Constants.Glyph.Width + x];
         }
     }
 }

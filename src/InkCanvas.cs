@@ -404,9 +404,9 @@ namespace MuchBetterEmotes
             int length = DrawLog.TextLength(size);
             int scale = DrawLog.TextScale(size);
             int start = log.StrokeStart(stroke);
-            int advance = 8 * scale;
+            int advance = Constants.Glyph.Width * scale;
             // Text rises upward from y, 16 * scale rows high, clipped to the canvas.
-            rows = Math.Max(Math.Min(y + 1, Height) - Math.Max(y - 16 * scale + 1, 0), 0);
+            rows = Math.Max(Math.Min(y + 1, Height) - Math.Max(y - Constants.Glyph.Height * scale + 1, 0), 0);
             int painted = 0;
             for (int index = 0; index < length; index++)
             {
@@ -422,9 +422,9 @@ namespace MuchBetterEmotes
                 // Characters are packed two per point after the first: even indices in X and odd
                 // indices in Y.
                 int code = (index & 1) == 0 ? log.X(start + 1 + (index >> 1)) : log.Y(start + 1 + (index >> 1));
-                for (int glyphY = 0; glyphY < 16; glyphY++)
+                for (int glyphY = 0; glyphY < Constants.Glyph.Height; glyphY++)
                 {
-                    for (int glyphX = 0; glyphX < 8; glyphX++)
+                    for (int glyphX = 0; glyphX < Constants.Glyph.Width; glyphX++)
                     {
                         if (!font.IsInk(code, glyphX, glyphY))
                         {

@@ -310,8 +310,8 @@ internal sealed class PanelTools
         FillGhost(content);
         // Each glyph is 8 by 16 pixels before TextScale, so 5 chars at scale 2 need 80 by 32
         // canvas pixels.
-        int fullWidth = content.Length * 8 * _pen.TextScale;
-        int fullHeight = 16 * _pen.TextScale;
+        int fullWidth = content.Length * Constants.Glyph.Width * _pen.TextScale;
+        int fullHeight = Constants.Glyph.Height * _pen.TextScale;
         // Clip the ghost at the right edge and at the bottom row; text drawn down from row bottom
         // has at most bottom + 1 rows.
         int width = Mathf.Min(fullWidth, Constants.Draw.Width - left);
@@ -323,7 +323,7 @@ internal sealed class PanelTools
         // The texture holds 32 cells of 8 pixels, so u spans Length/32 of it, scaled by the crop;
         // e.g. 4 chars clipped to half width gives u width 4/32 * 0.5 = 0.0625, taken from the top
         // of the texture.
-        Rect uv = new Rect(0f, 1f - cropY, (content.Length / 32f) * cropX, cropY);
+        Rect uv = new Rect(0f, 1f - cropY, (content.Length / (float)Constants.Draw.MaxText) * cropX, cropY);
         if (_ghost.uvRect != uv)
             _ghost.uvRect = uv;
     }
@@ -338,11 +338,11 @@ internal sealed class PanelTools
         {
             // One row of 32 glyph cells; text longer than 32 characters would write past a row, so
             // callers depend on the field limiting length.
-            const int width = 32 * 8;
-            _ghostTexture = new Texture2D(width, 16, TextureFormat.RGBA32, false, false);
+            const int width = Constants.Draw.MaxText * Constants.Glyph.Width;
+            _ghostTexture = new Texture2D(width, Constants.Glyph.Height, TextureFormat.RGBA32, false, false);
             _ghostTexture.filterMode = FilterMode.Point;
             _ghostTexture.wrapMode = TextureWrapMode.Clamp;
-            _ghostPixels = new Color32[width * 16];
+            _ghostPixels = new Color32[width * Constants.Glyph.Height];
             _ghost.texture = _ghostTexture;
         }
         // Rebaking only when text or colour changes keeps SetPixels32 and Apply off the per-frame
@@ -355,17 +355,17 @@ internal sealed class PanelTools
         Color32[] pixels = _ghostPixels;
         System.Array.Clear(pixels, 0, pixels.Length);
         Color32 ink = new Color32((byte)(_pen.Color >> 16), (byte)(_pen.Color >> 8), (byte)_pen.Color, 255);
-        const int row = 32 * 8;
+        const int row = Constants.Draw.MaxText * Constants.Glyph.Width;
         for (int index = 0; index < text.Length; index++)
         {
             if (!GlyphFont.IsGlyph(text[index]))
                 continue;
-            for (int y = 0; y < 16; y++)
+            for (int y = 0; y < Constants.Glyph.Height; y++)
             {
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < Constants.Glyph.Width; x++)
                 {
                     if (font.IsInk(text[index], x, y))
-                        pixels[(16 - 1 - y) * row + index * 8 + x] = ink;
+                        pixels[(Constants.Glyph.Height - 1 - y) * row + index * Constants.Glyph.Width + x] = ink;
                 }
             }
         }
