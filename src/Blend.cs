@@ -57,7 +57,7 @@ internal sealed class Blend
         Array.Clear(_weights, 0, _weights.Length);
         // Rest keeps the same 0.001 floor as KeepFloor; snapping to input 0 leaves its weight at
         // 0.999.
-        _weights[0] = 0.001f;
+        _weights[0] = Constants.Rig.Floor;
         _weights[input] = 0.999f;
         Target = input;
         Fading = false;
@@ -87,7 +87,7 @@ internal sealed class Blend
     private void KeepFloor()
     {
         float rest = _weights[0];
-        if (rest >= 0.001f)
+        if (rest >= Constants.Rig.Floor)
             return;
 
         // Example: rest 0.0005 scales the others by 0.999 / 0.9995, so with rest raised to 0.001
@@ -95,6 +95,6 @@ internal sealed class Blend
         float rescale = 0.999f / (1f - rest);
         for (int i = 1; i < _weights.Length; i++)
             _weights[i] *= rescale;
-        _weights[0] = 0.001f;
+        _weights[0] = Constants.Rig.Floor;
     }
 }

@@ -60,7 +60,7 @@ namespace MuchBetterEmotes
         private bool IsArmed(float now)
         {
             // The window lapses by time alone, so Refresh must be called for the label to return.
-            return _armed && now - _armTime <= 2;
+            return _armed && now - _armTime <= Constants.Panel.Confirm;
         }
     }
 }

@@ -93,8 +93,8 @@ internal static class ConfigManager
         HideHeldItem = config.Bind(Sections.Emotes, "Hide Held Item", true, "Hides item in players hand while emoting.");
 
         // Speeds are clamped to MinSpeed..1; a value below the floor is raised to 0.05.
-        GriddySpeed = config.Bind(Sections.Movement, "Griddy Speed", 0.5f, new ConfigDescription("Walk speed during the Griddy. REQUIRES 'The Griddy' SET TO TRUE.", new AcceptableValueRange<float>(MinSpeed, 1f)));
-        PrisyadkaSpeed = config.Bind(Sections.Movement, "Prisyadka Speed", 0.34f, new ConfigDescription("Walk speed during Prisyadka. REQUIRES 'Prisyadka' SET TO TRUE.", new AcceptableValueRange<float>(MinSpeed, 1f)));
+        GriddySpeed = config.Bind(Sections.Movement, "Griddy Speed", Constants.Emotes.GriddySpeed, new ConfigDescription("Walk speed during the Griddy. REQUIRES 'The Griddy' SET TO TRUE.", new AcceptableValueRange<float>(MinSpeed, 1f)));
+        PrisyadkaSpeed = config.Bind(Sections.Movement, "Prisyadka Speed", Constants.Emotes.PrisyadkaSpeed, new ConfigDescription("Walk speed during Prisyadka. REQUIRES 'Prisyadka' SET TO TRUE.", new AcceptableValueRange<float>(MinSpeed, 1f)));
 
         StopOutside = config.Bind(Sections.Wheel, "Stop Outside Slots", true, "Releasing the wheel outside the slots stops your emote.");
         // Capped at 0.9 so a full tilt can always leave the deadzone.

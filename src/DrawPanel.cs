@@ -536,7 +536,7 @@ internal sealed class DrawPanel : MonoBehaviour
         // Any of these ending, including the emote changing away from 10, closes the panel on the
         // next frame.
         return player == null || rig == null || !rig.Built || rig.Current != 10 ||
-               player.isPlayerDead || player.isPlayerControlled == false || player.performingEmote == false;
+               player.isPlayerDead || !player.isPlayerControlled || !player.performingEmote;
     }
 
     /// <remarks>Undo lives on Ctrl+Z/Y only - modifier-free Z/Y is already the emote launch keys.</remarks>

@@ -27,16 +27,14 @@ namespace MuchBetterEmotes
             // Travel rescales the live range past the deadzone to 0..1, clamped because a diagonal
             // tilt can exceed 1.
             float travel = Math.Min(1f, (tilt - deadzone) / (1f - deadzone));
-            float knee = 0.4f;
-            float slowSpeed = 140f;
             // Below the knee speed grows linearly to 140; above it, quadratically up to 1400. At
             // travel 0.7 the ramp is 0.5, giving 140 + 1260 * 0.25 = 455.
-            if (travel < knee)
+            if (travel < Constants.Pad.Zone)
             {
-                return slowSpeed * travel / knee;
+                return Constants.Pad.SlowSpeed * travel / Constants.Pad.Zone;
             }
-            float ramp = (travel - knee) / (1f - knee);
-            return slowSpeed + (1400f - slowSpeed) * ramp * ramp;
+            float ramp = (travel - Constants.Pad.Zone) / (1f - Constants.Pad.Zone);
+            return Constants.Pad.SlowSpeed + (Constants.Pad.Speed - Constants.Pad.SlowSpeed) * ramp * ramp;
         }
 
         public static void Velocity(float x, float y, float deadzone, out float vx, out float vy)

@@ -152,7 +152,7 @@ internal static class PlayerControllerBPatch
         // A pending request is judged by its own rules, not by the emote that is playing.
         int emote = rig.Requested != 0 ? rig.Requested : rig.Current;
 
-        bool baseCheck = __instance.inSpecialInteractAnimation == false
+        bool baseCheck = !__instance.inSpecialInteractAnimation
             && !__instance.isPlayerDead
             && !__instance.isJumping
             && !__instance.isCrouching
@@ -164,7 +164,7 @@ internal static class PlayerControllerBPatch
         if (emote == 6 || emote == 9)
         {
             __result = baseCheck
-                && Mathf.Abs(__instance.moveInputVector.x) < 0.3f
+                && Mathf.Abs(__instance.moveInputVector.x) < Constants.Emotes.StrafeLimit
                 && !__instance.isSprinting
                 && !__instance.isTypingChat;
         }
@@ -268,7 +268,7 @@ internal static class PlayerControllerBPatch
     private static float GetOutput(EmoteRig rig, float layerWeight, float dt)
     {
         // The emote layer weight tends to 0.3 while an emote plays, vanilla included.
-        float target = Mathf.Clamp01(layerWeight / 0.3f);
+        float target = Mathf.Clamp01(layerWeight / Constants.Rig.FadeShare);
 
         float output = rig.Output;
         switch (rig.Mode)
@@ -283,15 +283,14 @@ internal static class PlayerControllerBPatch
                 output = Mathf.Min(output, target);
                 break;
             case FadeMode.Decay:
-                const float DecayRate = 10;
                 // Falls about a tenth of the way per frame at 100 fps. The Min stops a long frame
                 // from overshooting below 0.
-                output += (0 - output) * Mathf.Min(1, DecayRate * dt);
+                output += (0 - output) * Mathf.Min(1, Constants.Rig.DecayRate * dt);
                 break;
         }
 
         // Tiny leftovers snap to 0, so the rig is fully released.
-        return output < 0.001f ? 0 : output;
+        return output < Constants.Rig.Floor ? 0 : output;
     }
 
     private static void CheckStops(PlayerControllerB player, EmoteRig rig)
