@@ -20,7 +20,7 @@ internal static class AssetsLoader
         // Falls back to an empty folder so a missing assembly location yields a relative path
         // instead of a null argument.
         string folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty;
-        string path = Path.Combine(folder, "muchbetteremotes");
+        string path = Path.Combine(folder, Constants.Assets.Bundle);
 
         if (!File.Exists(path))
         {
@@ -73,15 +73,15 @@ internal static class AssetsLoader
 
         // The prefabs and textures below load even when clips are missing; their consumers check
         // for null themselves.
-        SignPrefab = Load<GameObject>(bundle, "Sign")!;
-        LegsPrefab = Load<GameObject>(bundle, "plegs")!;
-        WheelPrefab = Load<GameObject>(bundle, "MoreEmotesMenu")!;
+        SignPrefab = Load<GameObject>(bundle, Constants.Assets.Sign)!;
+        LegsPrefab = Load<GameObject>(bundle, Constants.Assets.Legs)!;
+        WheelPrefab = Load<GameObject>(bundle, Constants.Assets.Wheel)!;
 
-        PanelPrefab = Load<GameObject>(bundle, "SignPanel")!;
-        Texture2D? baseTexture = Load<Texture2D>(bundle, "SignBase");
+        PanelPrefab = Load<GameObject>(bundle, Constants.Assets.Panel)!;
+        Texture2D? baseTexture = Load<Texture2D>(bundle, Constants.Assets.SignBase);
         if (baseTexture != null)
             BasePixels = ReadPixels(baseTexture);
-        Texture2D? glyphTexture = Load<Texture2D>(bundle, "SignGlyphs");
+        Texture2D? glyphTexture = Load<Texture2D>(bundle, Constants.Assets.Glyphs);
         if (glyphTexture != null)
             Glyphs = ReadGlyphs(glyphTexture);
 
@@ -152,7 +152,7 @@ internal static class AssetsLoader
             if (GlyphFont.TryCreate(alphas, width, height, out GlyphFont? font))
                 return font;
 
-            Plugin.Log.LogError($"Could not use Texture2D 'SignGlyphs' because it is {width} x {height} " + $"and not {128} x {96}.");
+            Plugin.Log.LogError($"Could not use Texture2D 'SignGlyphs' because it is {width} x {height} and not 128 x 96.");
             return null;
         }
         catch (Exception ex)
@@ -165,21 +165,18 @@ internal static class AssetsLoader
     /// <summary>Reads a readable 512 x 340 RGBA32 texture, or null if it is malformed.</summary>
     private static uint[]? ReadPixels(Texture2D texture)
     {
-        int width = 512;
-        int height = 340;
-
         try
         {
             // The exact size and format are checked first so each uint below is one RGBA32 pixel
             // and the array holds 512 * 340 = 174080 entries.
-            if (texture.width != width || texture.height != height || texture.format != TextureFormat.RGBA32)
+            if (texture.width != Constants.Draw.Width || texture.height != Constants.Draw.Height || texture.format != TextureFormat.RGBA32)
             {
-                Plugin.Log.LogError($"Could not use Texture2D 'SignBase' because it is " + $"{texture.width} x {texture.height} {texture.format} and not {width} x {height} RGBA32."); return null;
+                Plugin.Log.LogError($"Could not use Texture2D 'SignBase' because it is {texture.width} x {texture.height} {texture.format} and not {Constants.Draw.Width} x {Constants.Draw.Height} RGBA32.");
+                return null;
             }
 
-            Unity.Collections.NativeArray<uint> raw = texture.GetPixelData<uint>(0);
             // Copies out of the native array so the pixels outlive the texture's own buffer.
-            return raw.ToArray();
+            return texture.GetPixelData<uint>(0).ToArray();
         }
         catch (Exception ex)
         {

@@ -42,7 +42,7 @@ internal static class LethalConfigCompat
     private static void RegisterEntries(ConfigFile config)
     {
         // Sets the mod's description in the LethalConfig menu.
-        System.Reflection.AssemblyDescriptionAttribute? descriptionAttribute = typeof(Plugin).Assembly.GetCustomAttribute<System.Reflection.AssemblyDescriptionAttribute>();
+        AssemblyDescriptionAttribute? descriptionAttribute = typeof(Plugin).Assembly.GetCustomAttribute<AssemblyDescriptionAttribute>();
         if (descriptionAttribute != null)
             LethalConfigManager.SetModDescription(descriptionAttribute.Description);
 

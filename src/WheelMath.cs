@@ -24,7 +24,6 @@ namespace MuchBetterEmotes
         const float Inner = Constants.Wheel.Inner;
         const float Outer = Constants.Wheel.Outer;
         const int Blocks = Constants.Wheel.Blocks;
-        const int Per = Blocks;
 
         public static WheelZone Zone(float dx, float dy, float scale)
         {
@@ -80,7 +79,7 @@ namespace MuchBetterEmotes
         /// <summary>
         /// Rounds up, with at least one page. For example, 13 ids give 2 pages.
         /// </summary>
-        public static int PageCount(int count) { return Math.Max(1, (count + Per - 1) / Per); }
+        public static int PageCount(int count) { return Math.Max(1, (count + Blocks - 1) / Blocks); }
 
         /// <summary>
         /// Pulls the page back in range when the layout has shrunk.
