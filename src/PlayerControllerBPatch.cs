@@ -309,7 +309,7 @@ internal static class PlayerControllerBPatch
 
         if (player.isPlayerDead || !player.isPlayerControlled)
         {
-            // Only the owner decays at once. Other clients use DecayAfter, presumably waiting for
+            // Only the owner decays at once. Other clients use DecayAfter, waiting for
             // the owner's state to arrive.
             EmoteControl.End(player, player.IsOwner ? FadeMode.Decay : FadeMode.DecayAfter);
             // The owner also clears performingEmote itself.

@@ -17,7 +17,7 @@ namespace MuchBetterEmotes
     public class Plugin : BaseUnityPlugin
     {
         public static Plugin Instance { get; private set; } = null!;
-        public static new ManualLogSource Log { get; private set; } = null!;
+        public static ManualLogSource Log { get; private set; } = null!;
 
         private readonly Harmony _harmony = new(MyPluginInfo.PLUGIN_GUID);
 
